@@ -1,0 +1,42 @@
+using System.Data.SqlClient;
+using System.Data.SqlTypes;
+using System.Dynamic;
+using System.Linq.Expressions;
+using System.Net.Security;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Remoting;
+using System.Security;
+using System.Security.AccessControl;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Permissions;
+using System.Security.Principal;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
+using System.Web;
+using System.Web.Services;
+using System.Windows.Forms;
+using Microsoft.CSharp.RuntimeBinder;
+using Microsoft.SqlServer.Server;
+namespace A5DotNetReentry
+{
+	/// <summary>
+	/// Binds member reads by name, ignoring case, so Name and name resolve to the same member.
+	/// </summary>
+	public class XBasicGetMemberBinder : GetMemberBinder
+	{
+		public XBasicGetMemberBinder(string Name)
+			: base(Name, ignoreCase: true)
+		{
+		}
+
+		/// <summary>
+		/// Does no binding of its own; it returns the error suggestion unchanged.
+		/// </summary>
+		public override DynamicMetaObject FallbackGetMember(DynamicMetaObject target, DynamicMetaObject ErrorSuggestion)
+		{
+			return ErrorSuggestion;
+		}
+	}
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Data.SqlClient;
+using System.Data.SqlTypes;
+using System.Net.Security;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting;
+using System.Security;
+using System.Security.AccessControl;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Permissions;
+using System.Security.Principal;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
+using System.Web;
+using System.Web.Services;
+using System.Windows.Forms;
+using Microsoft.CSharp.RuntimeBinder;
+using Microsoft.SqlServer.Server;
+namespace A5DotNetReentry
+{
+	/// <summary>
+	/// Wraps a native script entry context. Disposing it releases that context exactly once.
+	/// </summary>
+	public class XBasicLanguageLock : IDisposable
+	{
+		protected unsafe void* m_Lock;
+
+		private unsafe void ReleaseLock()
+		{
+			void* num = m_Lock;
+			if (num != null)
+			{
+				CA5XBasicLanguageEntryContext* ptr = (CA5XBasicLanguageEntryContext*)num;
+				// hev runs before the native delete, and the field is cleared afterwards so that a
+				// second Dispose does nothing.
+				Module1.hev(ptr);
+				Module1.delete(ptr);
+				m_Lock = null;
+			}
+		}
+
+		private unsafe void ReleaseLockOnFinalize()
+		{
+			void* num = m_Lock;
+			if (num != null)
+			{
+				CA5XBasicLanguageEntryContext* ptr = (CA5XBasicLanguageEntryContext*)num;
+				Module1.hev(ptr);
+				Module1.delete(ptr);
+				m_Lock = null;
+			}
+		}
+
+		/// <summary>
+		/// Asks the bound script thread to terminate. It does nothing once the lock has been
+		/// released.
+		/// </summary>
+		public unsafe void RequestAbort()
+		{
+			void* ptr = m_Lock;
+			if (ptr != null)
+			{
+				Module1.RequestThreadTermination((CA5XBasicLanguageEntryContext*)ptr);
+			}
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				ReleaseLock();
+			}
+			else
+			{
+				ReleaseLockOnFinalize();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

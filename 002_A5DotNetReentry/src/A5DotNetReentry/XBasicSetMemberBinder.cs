@@ -1,0 +1,42 @@
+using System.Data.SqlClient;
+using System.Data.SqlTypes;
+using System.Dynamic;
+using System.Linq.Expressions;
+using System.Net.Security;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Remoting;
+using System.Security;
+using System.Security.AccessControl;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Permissions;
+using System.Security.Principal;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
+using System.Web;
+using System.Web.Services;
+using System.Windows.Forms;
+using Microsoft.CSharp.RuntimeBinder;
+using Microsoft.SqlServer.Server;
+namespace A5DotNetReentry
+{
+	/// <summary>
+	/// Binds member writes by name, ignoring case.
+	/// </summary>
+	public class XBasicSetMemberBinder : SetMemberBinder
+	{
+		public XBasicSetMemberBinder(string Name)
+			: base(Name, ignoreCase: true)
+		{
+		}
+
+		/// <summary>
+		/// The value is not used here; failing writes return the error suggestion unchanged.
+		/// </summary>
+		public override DynamicMetaObject FallbackSetMember(DynamicMetaObject target, DynamicMetaObject Value, DynamicMetaObject ErrorSuggestion)
+		{
+			return ErrorSuggestion;
+		}
+	}
+}
