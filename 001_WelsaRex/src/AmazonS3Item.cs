@@ -56,9 +56,9 @@ namespace WelsaRex
 
                 Result = Client.GetObjectMetadata(S3GetRequest);
 
-                // Each of these properties makes its own metadata request, so reading several of
-                // them costs one round trip each.
-                return Result.Metadata["Content-Type"];
+                // The Content-Type header that the Set calls write. Each of these properties makes
+                // its own metadata request, so reading several of them costs one round trip each.
+                return Result.Headers.ContentType;
             }
         }
         
@@ -726,8 +726,8 @@ namespace WelsaRex
                 // Setup information required to initiate the multipart upload.
                 InitiateMultipartUploadRequest initiateRequest = new InitiateMultipartUploadRequest
                 {
-                    BucketName = this.Container.Name,
-                    Key = this.Name
+                    BucketName = this.LocalContainer.BucketName,
+                    Key = this.LocalContainer.FormatKey(this.Name)
                 };
 
                 initiateRequest.Metadata.Add("Content-Type", ContentTypeIn);

@@ -183,16 +183,12 @@ namespace WelsaRex
                 StringBuilder Builder = new StringBuilder(4096);
                 foreach (var Item in Blobs)
                 {
-                    // Get the name
-                    Uri PathUri = Item.Uri;
-                    // PathAndQuery is "/container/name", so skipping the container name plus two
-                    // slashes leaves the blob name. Example: for container "docs", "/docs/a/b.txt"
-                    // gives "a/b.txt".
-                    String Path = PathUri.PathAndQuery;
-                    String EndName = Path.Substring((Name.Length + 2));
+                    // The blob's own name, e.g. "a/b.txt"; the URI path also holds the account name
+                    // on the development storage, so it is not cut from there.
+                    String EndName = ((ICloudBlob)Item).Name;
                     // This repeats the server-side prefix filter but ignores case.
                     if (!DoPrefix || EndName.StartsWith(Prefix, true, CultureInfo.InvariantCulture))
-                        Builder.AppendLine(EndName);
+                        Builder.Append(EndName).Append("\r\n");
                 }
                 ListResult = Builder.ToString();
             }
@@ -217,24 +213,24 @@ namespace WelsaRex
                 Options.ServerTimeout = this.Timeout;
 
                 // Client timeouts and retry
-                this.Client.ServerTimeout = this.Timeout;
+                this.Client.DefaultRequestOptions.ServerTimeout = this.Timeout;
                 this.Client.RetryPolicy = new Microsoft.WindowsAzure.Storage.RetryPolicies.NoRetry();
 
                 // List the containers with this name
                 var containers = Client.ListContainers(Name);
+                Boolean Found = false;
                 foreach (CloudBlobContainer container in containers)
                 {
                     if (container.Name == Name)
                     {
+                        Found = true;
                         break;
                     }
                 }
 
                 // To let store work
-                if (ContainerMustExist)
+                if (ContainerMustExist && !Found)
                 {
-                    // When ContainerMustExist is set, this result code is always recorded,
-                    // whatever the listing found.
                     this.CallResult = new WelsaRex.CallResult(2099, null, 0, null, 0, null);
                 }
             }

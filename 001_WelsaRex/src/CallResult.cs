@@ -189,6 +189,21 @@ namespace WelsaRex
         }
 
         /// <summary>
+        /// An unexpected error (code 4100) with the given text.
+        /// </summary>
+        public CallResult(String TextIn) : this(BelraRioErrorCode.Unexpected, TextIn)
+        {
+        }
+
+        /// <summary>
+        /// Wraps an exception as the exception constructor does, with the given text.
+        /// </summary>
+        public CallResult(String TextIn, Exception Ex) : this(Ex)
+        {
+            Text = TextIn;
+        }
+
+        /// <summary>
         /// Wraps an exception as code 4100 with native code -1, putting every message in the inner
         /// chain plus the outer stack trace into NativeText.
         /// </summary>

@@ -44,7 +44,7 @@ internal class ConnectionStringLexer : Lexer {
     private void mToken_EQUAL() // throws RecognitionException [2]
     {
     		int _type = Token_EQUAL;
-    		int _channel = DEFAULT_TOKEN_CHANNEL;
+    		int _channel = TokenChannels.Default;
     		// ConnectionStringLexer.g3:72:2: ( '=' )
     		// ConnectionStringLexer.g3:72:4: '='
     		{
@@ -62,7 +62,7 @@ internal class ConnectionStringLexer : Lexer {
     private void mToken_DELIMITER() // throws RecognitionException [2]
     {
     		int _type = Token_DELIMITER;
-    		int _channel = DEFAULT_TOKEN_CHANNEL;
+    		int _channel = TokenChannels.Default;
     		// ConnectionStringLexer.g3:76:5: ( ';' )
     		// ConnectionStringLexer.g3:76:7: ';'
     		{
@@ -149,7 +149,7 @@ internal class ConnectionStringLexer : Lexer {
     private void mToken_KEYWORD() // throws RecognitionException [2]
     {
     		int _type = Token_KEYWORD;
-    		int _channel = DEFAULT_TOKEN_CHANNEL;
+    		int _channel = TokenChannels.Default;
     		// ConnectionStringLexer.g3:95:2: ( ALPHA ( ALPHANUM )* )
     		// ConnectionStringLexer.g3:95:4: ALPHA ( ALPHANUM )*
     		{
@@ -187,7 +187,7 @@ internal class ConnectionStringLexer : Lexer {
     private void mToken_VALUE() // throws RecognitionException [2]
     {
     		int _type = Token_VALUE;
-    		int _channel = DEFAULT_TOKEN_CHANNEL;
+    		int _channel = TokenChannels.Default;
     		// ConnectionStringLexer.g3:99:2: ( '\\'' ( options {greedy=false; } : . | ( '\\'' '\\'' ) )* '\\'' )
     		// ConnectionStringLexer.g3:99:4: '\\'' ( options {greedy=false; } : . | ( '\\'' '\\'' ) )* '\\''
     		{
@@ -260,7 +260,7 @@ internal class ConnectionStringLexer : Lexer {
     private void mWS() // throws RecognitionException [2]
     {
     		int _type = WS;
-    		int _channel = DEFAULT_TOKEN_CHANNEL;
+    		int _channel = TokenChannels.Default;
     
     		// ConnectionStringLexer.g3:108:2: ( '\\t' | ' ' )
     		// ConnectionStringLexer.g3:
@@ -278,7 +278,7 @@ internal class ConnectionStringLexer : Lexer {
 
 
 
-    		_channel = HIDDEN;
+    		_channel = TokenChannels.Hidden;
 
 
     		}

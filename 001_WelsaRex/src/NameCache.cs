@@ -65,7 +65,7 @@ namespace WelsaRex
                 // match insertion order.
                 foreach (string CurrentKey in m_Cache.Keys)
                 {
-                    TextForReturn.AppendLine(string.Format("{0}\t{1}", CurrentKey, m_Cache[CurrentKey]));
+                    TextForReturn.Append(string.Format("{0}\t{1}", CurrentKey, m_Cache[CurrentKey])).Append("\r\n");
                 }
                 var Result = TextForReturn.ToString();
                 // Drops the last CRLF so that a round trip through the setter does not add a line;

@@ -373,9 +373,9 @@ namespace WelsaRex
             {
                 // Drops "Prefix/" from each path: with Prefix "a", "a/b/c" becomes "b/c". This
                 // assumes every listed path begins with that text.
-                ResultStringBuilder.AppendLine(Current.Substring(Prefix.Length + 1));
+                ResultStringBuilder.Append(Current.Substring(Prefix.Length + 1)).Append("\r\n");
             }
-            // Every line, the last one too, ends with a newline; the array overload removes the
+            // Every line, the last one too, ends with CRLF; the array overload removes the
             // empty last entry.
             ResultString = ResultStringBuilder.ToString();
             return true;

@@ -21,12 +21,16 @@ using Microsoft.SqlServer.Server;
 namespace A5DotNetReentry
 {
 	/// <summary>
-	/// No constructor shown sets m_Code, so ReturnCode returns the default of zero unless a
-	/// subclass assigns it.
+	/// Carries an Xbasic return code, which ReturnCode gives back.
 	/// </summary>
 	public class XBasicReturnCodeException : Exception
 	{
 		protected int m_Code;
+
+		public XBasicReturnCodeException(int Code)
+		{
+			m_Code = Code;
+		}
 
 		public int ReturnCode()
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DrasaFen;
 using WelsaRex;
 using A5DotNetReentry;
+using CallResult = WelsaRex.CallResult;
 
 namespace A5INETServerIntegration
 {

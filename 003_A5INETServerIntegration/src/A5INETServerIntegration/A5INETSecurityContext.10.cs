@@ -2,13 +2,12 @@ namespace A5INETServerIntegration
 {
     using System;
     using A5DotNetReentry;
-    using A5INETWebComponentsV2_;
     using WelsaRex;
 
     /// <summary>Used to manage the transfer of security from A5Web Server to A5ASP.NET and to create/manage security in A5
     /// servers within the scope for a single ASP.NET page.
     /// </summary>
-	public partial class A5INETSecurityContext : A5INETWebComponentsV2_.IA5WebSecurityContext, IDisposable
+	public partial class A5INETSecurityContext : IA5WebSecurityContext, IDisposable
 	{
         #region Methods
 

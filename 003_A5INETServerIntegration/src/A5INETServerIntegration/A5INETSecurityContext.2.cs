@@ -8,8 +8,6 @@ using A5DotNetReentry;
 using System.Security;
 using System.Security.Permissions;
 using System.Security.Cryptography;
-using A5INETServer;
-using A5Web.A5WebAuthServices;
 using System.Web.Configuration;
 using System.DirectoryServices.Protocols;
 using WelsaRex;

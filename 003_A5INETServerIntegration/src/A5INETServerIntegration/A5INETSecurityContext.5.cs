@@ -1,5 +1,4 @@
 using System;
-using A5INETUtils;
 using WelsaRex;
 using A5DotNetReentry;
 

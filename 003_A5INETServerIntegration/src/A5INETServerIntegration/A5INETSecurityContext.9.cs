@@ -4,12 +4,9 @@ using System.Security.Principal;
 using System.Security;
 using System.Web.Security;
 
-using A5MainServer;
-using A5DotNet;
 
 using WelsaRex;
 using A5DotNetReentry;
-using A5INETClientSupport;
 
 namespace A5INETServerIntegration
 {

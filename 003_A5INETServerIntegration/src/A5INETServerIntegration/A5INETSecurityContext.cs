@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using A5DotNetReentry;
-using A5DotNet;
 
 
 namespace A5INETServerIntegration

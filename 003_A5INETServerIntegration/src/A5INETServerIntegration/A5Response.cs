@@ -274,6 +274,35 @@ namespace A5INETServerIntegration
         }
 
 
+        public override void SendFile(string Filename, string OutputFilename = "__not__specified__")
+        {
+            SendFile(Filename, true, OutputFilename);
+        }
+
+
+        /// <summary>
+        /// Sets the file's MIME type, names it for saving when asked (its own name unless one is
+        /// given), and appends it to the body.
+        /// </summary>
+        public override void SendFile(string Filename, bool PromptToSave = false, string OutputFilename = "__not__specified__")
+        {
+            m_ContentType = A5XbasicAppServer.ServerUtility.ResolveMIMEType(Filename, null);
+            if (PromptToSave)
+            {
+                if (OutputFilename == "__not__specified__")
+                {
+                    try { OutputFilename = Path.GetFileName(Filename); }
+                    catch { OutputFilename = string.Empty; }
+                }
+                m_Headers.Set("Content-Disposition", "attachment; filename=\"" + OutputFilename + "\"");
+            }
+            using (FileStream Source = new FileStream(Filename, FileMode.Open, FileAccess.Read))
+            {
+                Source.CopyTo(m_BodyStream);
+            }
+        }
+
+
         protected override void WriteImpl(string BodyText)
         {
             m_BodyWriter.Write(Encoding.UTF8.GetBytes(BodyText));

@@ -321,7 +321,7 @@ namespace A5INETServerIntegration
 			macro a5ws_GetCurrentUser()				as if(.t., Context.Security.CurrentUser, Context.Security.CurrentUser)
 			macro a5ws_CurrentUserRoles()			as Context.Security.GetUserRoles()
 
-			macro a5ws_add_group(a)					as Context.Security.AddRole(a)					' a5ws_add_group(a, request)
+			macro a5ws_add_group(a)					as Context.Security.CreateRole(a)				' a5ws_add_group(a, request)
 			macro a5ws_delete_group(a,b)			as Context.Security.DeleteRole(a)				' a5ws_delete_group(a,b,request)
 			macro a5ws_delete_user(a)				as Context.Security.DeleteUser(a)				' a5ws_delete_user(a,request)
 			macro a5ws_get_group_assignments(a)		as Context.Security.GetRoleUsers(a)				' a5ws_get_group_assignments(a,request,.t.)
@@ -341,7 +341,7 @@ namespace A5INETServerIntegration
 			macro a5ws_lockoutuserrelease(a)		as Context.Security.UnlockUser(a)				' a5ws_lockoutuserrelease(a,request)
 			macro a5ws_lockoutuserset(a)			as Context.Security.LockOutUser(a)				' a5ws_lockoutuserset(a,ctodt(""01/01/9999 00:00:00 00 pm""),request)
 			macro a5ws_lockoutuserset(a,b)			as Context.Security.LockOutUser(a)				' a5ws_lockoutuserset(a,b,request) b = Until
-			macro a5ws_lockoutuserstatus(a)			as Context.Security.IsUserLockedOut(a)			' a5ws_lockoutuserstatus(a,request)
+			macro a5ws_lockoutuserstatus(a)			as Context.Security.UserIsLockedOut(a)			' a5ws_lockoutuserstatus(a,request)
 			macro a5ws_logged_in_user_values(a)		as a5ws_logged_in_user_values(a,request,session)
 			macro a5ws_logged_in_user_values(a,b)	as a5ws_logged_in_user_values(a,request,session)
 			macro a5ws_logoutuser()					as Context.Security.Logout()					' a5ws_logoutuser()

@@ -56,7 +56,7 @@ namespace A5INETServerIntegration
                 get
                 {
 
-                    return m_AllowDirBrowse;
+                    return m_Autostart;
                 }
             }
 

@@ -9,6 +9,8 @@ using A5INETServerIntegration;
 using A5XbasicAppServer;
 using A5DotNetReentry;
 using WelsaRex;
+using CallResult = DrasaFen.CallResult;
+using Util = DrasaFen.Util;
 
 namespace A5XbasicAppServer
 {

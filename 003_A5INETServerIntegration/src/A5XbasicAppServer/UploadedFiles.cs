@@ -1,4 +1,3 @@
-using A5WebAccess;
 using System;
 using System.Web;
 using System.Collections.Generic;

@@ -86,7 +86,7 @@ namespace DrasaFen
             {
                 parms.IncludeDebugInformation = true;
                 parms.GenerateInMemory = false;
-                parms.TempFiles = new TempFileCollection(Environment.GetEnvironmentVariable("TEMP"), true);
+                parms.TempFiles = new TempFileCollection(System.Environment.GetEnvironmentVariable("TEMP"), true);
                 parms.TempFiles.KeepFiles = true;
 
             }

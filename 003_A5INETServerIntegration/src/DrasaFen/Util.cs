@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using A5DotNet;
 using DrasaFen.Ionic.Zlib;
 
 namespace DrasaFen {
