@@ -15,7 +15,7 @@ namespace Xbasic
 	{
 		static readonly Dictionary<string, Func<object[], object>> Functions = new Dictionary<string, Func<object[], object>>(StringComparer.OrdinalIgnoreCase)
 		{
-			{ "Evaluate_A5W", Args => EvaluateA5W(Convert.ToString(Args[0]), Convert.ToString(Args[1]), (XBasicValue)Args[2]) },
+			{ "Evaluate_A5W", Args => EvaluateA5W(Args[0] is byte[] ? System.Text.Encoding.UTF8.GetString((byte[])Args[0]) : Convert.ToString(Args[0]), Convert.ToString(Args[1]), (XBasicValue)Args[2]) },
 			{ "evaluate_with", Args => EvaluateWith(Convert.ToString(Args[0]), (XBasicValue)Args[1]) },
 			{ "__hidden__httpd_settings_get", Args => HostSettings() },
 			{ "__hidden__IxnoRelLoadClientDLL", Args => false },

@@ -108,7 +108,7 @@ namespace Xbasic
 				string Name = Lines[i].Substring(0, Colon).Trim(), Text = Lines[i].Substring(Colon + 1).Trim();
 				Headers.Add(Name, Text);
 				string Member = Name.Replace("-", "");
-				if (Members.ContainsKey(Member)) Members[Member] = Text;
+				if (Members.ContainsKey(Member) && Members[Member] is string) Members[Member] = Text;
 				if (String.Equals(Name, "Cookie", StringComparison.OrdinalIgnoreCase))
 				{
 					foreach (string Crumb in Text.Split(';'))

@@ -125,9 +125,9 @@ namespace A5INETServerIntegration
         /// </summary>
         public int ApplicationVersion
         {
-            // Returns -1 only when the setting is missing; TryParse resets the value to 0 on
-            // failure, so unparseable text gives 0.
-            get { string input = GetAlphaConstant("ApplicationVersion"); int version = -1; int.TryParse(input, out version); return version; }
+            // Returns -1 when the setting is missing; TryParse resets the value to 0 on failure,
+            // so unparseable text gives 0.
+            get { string input = GetAlphaConstant("ApplicationVersion"); int version = -1; if (input != null) int.TryParse(input, out version); return version; }
         }
 
         /// <summary>
