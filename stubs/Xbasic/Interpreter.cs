@@ -32,7 +32,7 @@ namespace Xbasic
 		internal static object Invoke(string Function, object[] Args)
 		{
 			Func<object[], object> Body;
-			if (!Functions.TryGetValue(Function, out Body)) throw new XBasicErrorException("Function not found: " + Function);
+			if (!Functions.TryGetValue(Function, out Body) && !SecurityFunctions.TryGetValue(Function, out Body)) throw new XBasicErrorException("Function not found: " + Function);
 			return Body(Args);
 		}
 

@@ -22,7 +22,7 @@ namespace A5INETServerIntegration
         callCapsule = Session.Invoke("a5ws_ChangeEmail", UserName,Email);
         // On success m_CallResult stays as ClearErrors left it; only a capsule error is captured.
         if (callCapsule.Error)
-          m_CallResult = CallResult.CreateFromXBasicCallResult(callCapsule);
+          m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(callCapsule);
         else
           bReturn = true;
       }
@@ -54,7 +54,7 @@ namespace A5INETServerIntegration
       {
         callCapsule = Session.Invoke("a5ws_ChangePassword", UserName, OldPassword, NewPassword);
         if (callCapsule.Error)
-          m_CallResult = CallResult.CreateFromXBasicCallResult(callCapsule);
+          m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(callCapsule);
         else
           bReturn = true;
       }
@@ -84,7 +84,7 @@ namespace A5INETServerIntegration
 
         // Unlike ChangeEmail and ChangePassword, the result is stored on success as well as on
         // error, so callers always get a fresh result here.
-        m_CallResult = CallResult.CreateFromXBasicCallResult(callCapsule);
+        m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(callCapsule);
 
         if (m_CallResult.Success)
           bReturn = true;

@@ -35,7 +35,7 @@ namespace A5INETServerIntegration
                 dynamicResult = Session.Invoke("a5ws_GetPasswordQuestion", UserName);
                 if ((dynamicResult.Error))
                 {
-                    m_CallResult = CallResult.CreateFromXBasicCallResult(dynamicResult);
+                    m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(dynamicResult);
                 }
                 else
                 {

@@ -22,7 +22,7 @@ namespace A5INETServerIntegration
         // A null answer is sent as an empty string, so the session always receives two string
         // arguments.
         _call_result = this.Session.Invoke("a5ws_ResetPassword", UserName, PasswordAnswer);
-        this.m_CallResult = CallResult.CreateFromXBasicCallResult(_call_result);
+        this.m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(_call_result);
         // On error the method returns an empty string; callers read the failure from m_CallResult,
         // not from the return value.
         if (!m_CallResult.Error) NewPassword = m_CallResult.ReturnDataValue as string;
@@ -41,7 +41,7 @@ namespace A5INETServerIntegration
         // The empty third argument keeps the same argument shape as ResetPassword, with no answer
         // supplied.
         _call_result = this.Session.Invoke("a5ws_AdministrativeResetPassword",UserName,"");
-        this.m_CallResult = CallResult.CreateFromXBasicCallResult(_call_result);
+        this.m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(_call_result);
         if (m_CallResult.Success) NewPassword = m_CallResult.ReturnDataValue as string;
       }
       catch (Exception ex) { this.m_CallResult = new CallResult(ex); }
@@ -105,7 +105,7 @@ namespace A5INETServerIntegration
         // true is returned.
         if (_call_result.Error)
         {
-          this.m_CallResult = CallResult.CreateFromXBasicCallResult(_call_result);
+          this.m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(_call_result);
         }
         else rslt = true;
       }

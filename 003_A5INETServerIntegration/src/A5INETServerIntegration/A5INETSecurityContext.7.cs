@@ -32,7 +32,7 @@ namespace A5INETServerIntegration
                 }
                 else
                 {
-                    m_CallResult = CallResult.CreateFromXBasicCallResult(dataStructure);
+                    m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(dataStructure);
                 }
             }
             catch (Exception ex)
@@ -69,7 +69,7 @@ namespace A5INETServerIntegration
                 }
                 else
                 {
-                    m_CallResult = CallResult.CreateFromXBasicCallResult(dataStructure);
+                    m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(dataStructure);
                 }
             }
             catch (Exception ex)

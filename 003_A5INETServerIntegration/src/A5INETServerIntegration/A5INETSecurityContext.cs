@@ -170,7 +170,7 @@ namespace A5INETServerIntegration
                     // result without these members throws, and the catch below records it.
                     if (RetVal.Error)
                     {
-                        m_CallResult = CallResult.CreateFromXBasicCallResult(RetVal);
+                        m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(RetVal);
                     }
                     else
                     {
@@ -272,7 +272,7 @@ namespace A5INETServerIntegration
                     RetVal = Session.Invoke("a5ws_PasswordResetAllowed");
                     if (RetVal.Error)
                     {
-                        m_CallResult = CallResult.CreateFromXBasicCallResult(RetVal);
+                        m_CallResult = WelsaRex.CallResult.CreateFromXBasicCallResult(RetVal);
                     }
                     else
                     {
