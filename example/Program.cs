@@ -100,8 +100,23 @@ static class Program
         }
     }
 
+    /// <summary>
+    /// What the library's caller does with the dialog: opens it on a connection string, and when the
+    /// user accepts, prints the accepted string and lists that container's items.
+    /// </summary>
     static int Dialog(string ConnectionString)
     {
-        return 0;
+        using (WelsaRex.ConnectionStringDialog Dialog = new WelsaRex.ConnectionStringDialog())
+        {
+            Dialog.ConnectionString = ConnectionString;
+            if (Dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return 1;
+            Console.WriteLine(Dialog.ConnectionString);
+            WelsaRex.DataContainer Container;
+            WelsaRex.CallResult Result = WelsaRex.DataContainer.Open(out Container, Dialog.ConnectionString);
+            string Items = "";
+            if (Result.Success && !Container.ListItems(out Items, "")) Result = Container.CallResult;
+            Console.Write(Result.Success ? Items : Result.Text);
+            return Result.Success ? 0 : 1;
+        }
     }
 }
