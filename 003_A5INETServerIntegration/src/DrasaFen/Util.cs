@@ -179,7 +179,7 @@ namespace DrasaFen {
             // A negative Occurrence counts from the last match: -1 is the last and -2 the one
             // before. Asking for more than exist returns 0.
             if (Occurrence < 0) {
-                int occurrences = (int)Occurs(Target, Search, CaseInsensitive);
+                int occurrences = (int)Occurs(Search, Target, CaseInsensitive);
                 Occurrence = occurrences + Occurrence + 1;
                 if (Occurrence <= 0) {
                     return 0;
@@ -1110,8 +1110,10 @@ namespace DrasaFen {
             if (Occurrence >= 1) {
                 k = (int)At(Search, Target, Occurrence, CaseInsensitive);
             } else if (Occurrence < 0) {
-                k = (int)At(Search, Target, Occurs(Target, Search, CaseInsensitive) + Occurrence, CaseInsensitive);
+                k = (int)At(Search, Target, Occurs(Search, Target, CaseInsensitive) + Occurrence, CaseInsensitive);
             }
+            // At gives a 1-based position; the copy and the search below take a 0-based index.
+            if (k > 0) k -= 1;
             result.Append(Target.Substring(0, k));
             while (true) {
                 // The loop ends when IndexOf returns -1, which is always less than k.
@@ -1671,6 +1673,8 @@ namespace DrasaFen {
                 if (nbytes == 0) {
                     break;
                 }
+                // The groups start after the line's length character.
+                idx_src++;
                 while (nbytes > 0) {
                     data[idx_dest] = (byte)((UUDecodeByte(Target[idx_src]) << 2) | UUDecodeByte(Target[idx_src + 1]) >> 4);
                     data[idx_dest + 1] = (byte)((UUDecodeByte(Target[idx_src + 1]) << 4) | (UUDecodeByte(Target[idx_src + 2]) >> 2));
@@ -1700,7 +1704,9 @@ namespace DrasaFen {
         }
 
         public static string UUEncode(byte[] Target) {
-            int len = (int)UUEncodeLength(Target);
+            int len = Target.Length;
+            // Encoding reads whole groups of 3 bytes, so the last group is padded with zeros.
+            Array.Resize(ref Target, (len + 2) / 3 * 3);
             char[] result = new char[(int)UUEncodeLength(Target)];
             int src = 0;
             int dest = 0;
