@@ -169,6 +169,25 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void WritesGoToTheRunningScriptsWriter()
+        {
+            using (var Response = new A5ResponseWithLegacy())
+            {
+                Response.Write(1.5);
+                Xbasic.Interpreter.ThreadScriptWriter = new XBasicWriter(77);
+                try
+                {
+                    Response.Write("a");
+                    Response.Write(true);
+                    Response.Write(new byte[] { 98 });
+                }
+                finally { Xbasic.Interpreter.ThreadScriptWriter = null; }
+                Assert.Equal("a.T.b", Encoding.UTF8.GetString(Xbasic.Interpreter.ScriptOutput(77)));
+                Assert.Equal("1.5", Encoding.UTF8.GetString(Response.Message_Body));
+            }
+        }
+
+        [Fact]
         public void AllOutputCompressesAndRewritesLinksForCookielessSessions()
         {
             using (var Response = new A5ResponseWithLegacy())
