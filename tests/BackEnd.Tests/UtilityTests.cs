@@ -206,6 +206,8 @@ namespace BackEnd.Tests
         {
             var Error = new XBasicException(new CallResult(30060, "macro load failed"));
             Assert.StartsWith("macro load failed", Error.Message);
+            Assert.StartsWith("Unknown error code 30061", new XBasicException(30061).Message);
+            Assert.Equal("Unknown error code 30062", A5INETServerIntegration.BelraRioErrorText.LookUpText(30062));
         }
     }
 }
