@@ -22,13 +22,6 @@ namespace WelsaRex
         {
         }
 
-        protected string Property(string Key)
-        {
-            string Value;
-            ConnectionProperties.TryGetValue(Key, out Value);
-            return Value ?? string.Empty;
-        }
-
         internal AmazonS3Client AmazonClient
         {
             get

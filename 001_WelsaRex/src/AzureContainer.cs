@@ -114,24 +114,11 @@ namespace WelsaRex
         }
 
         /// <summary>
-        /// Read from the properties on each access, in milliseconds with a 10000 default.
-        /// Unparsable text gives zero, because TryParse writes its out value even on failure.
+        /// The connection's timeout (DataContainer.TimeoutTimeSpan).
         /// </summary>
         internal TimeSpan Timeout
         {
-            get
-            {
-                // Timeout in MS
-                Double Timeout = 10000;
-
-                // Load custom timeout
-                String TimeoutText = String.Empty;
-                ConnectionProperties.TryGetValue("Timeout", out TimeoutText);
-                if (!string.IsNullOrEmpty(TimeoutText)) Double.TryParse(TimeoutText, out Timeout);
-
-                // Return
-                return TimeSpan.FromMilliseconds(Timeout);
-            }
+            get { return TimeoutTimeSpan; }
         }
 
         // Creator

@@ -32,12 +32,17 @@ namespace WelsaRex
         /// </summary>
         public string Name
         {
-            get
-            {
-                string Value;
-                ConnectionProperties.TryGetValue("Container", out Value);
-                return Value ?? string.Empty;
-            }
+            get { return Property("Container"); }
+        }
+
+        /// <summary>
+        /// A connection property, or an empty string when the connection string has none.
+        /// </summary>
+        protected string Property(string Key)
+        {
+            string Value;
+            ConnectionProperties.TryGetValue(Key, out Value);
+            return Value ?? string.Empty;
         }
 
         public CallResult CallResult
@@ -149,15 +154,16 @@ namespace WelsaRex
         }
 
         /// <summary>
-        /// Reads a millisecond value from the connection properties, with a default when it is absent.
+        /// Read from the properties on each access, in milliseconds with a 10000 default.
+        /// Unparsable text gives zero, because TryParse writes its out value even on failure.
         /// </summary>
         internal TimeSpan TimeoutTimeSpan
         {
             get
             {
                 Double Timeout = 10000;
-                String TimeoutText;
-                if (ConnectionProperties.TryGetValue("Timeout", out TimeoutText) && !string.IsNullOrEmpty(TimeoutText)) Double.TryParse(TimeoutText, out Timeout);
+                String TimeoutText = Property("Timeout");
+                if (!string.IsNullOrEmpty(TimeoutText)) Double.TryParse(TimeoutText, out Timeout);
                 return TimeSpan.FromMilliseconds(Timeout);
             }
         }

@@ -35,10 +35,7 @@ namespace WelsaRex
             Impersonation = null;
             try
             {
-                string Account, Password;
-                ConnectionProperties.TryGetValue("Account", out Account);
-                ConnectionProperties.TryGetValue("Password", out Password);
-                Impersonation = new SecurityImpersonation(Account, Password);
+                Impersonation = new SecurityImpersonation(Property("Account"), Property("Password"));
             }
             catch (Exception Ex) { return new CallResult(Ex); }
             return new CallResult();
