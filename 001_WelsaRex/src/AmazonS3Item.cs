@@ -123,9 +123,8 @@ namespace WelsaRex
                 if (!String.IsNullOrEmpty(Result.WebsiteRedirectLocation))
                     return Result.WebsiteRedirectLocation.ToString();
 
-                // The URL is built from the container name and the unformatted item name in
-                // virtual-hosted style.
-                return "https://" + this.LocalContainer.Name + ".s3.amazonaws.com/" + this.Name;
+                // The URL is built from the bucket name and the item's key in virtual-hosted style.
+                return "https://" + this.LocalContainer.BucketName + ".s3.amazonaws.com/" + this.LocalContainer.FormatKey(this.Name);
             }
         }
 
@@ -579,8 +578,9 @@ namespace WelsaRex
                     if (Offset > 0)
                         S2.Seek(Offset, System.IO.SeekOrigin.Begin);
 
-                    // The content type is stored both as user metadata and, in the other Set
-                    // overloads, as the ContentType header. Here it is only metadata.
+                    // The content type is stored both as user metadata and, as in the other Set
+                    // overloads, as the ContentType header.
+                    S3PutReq.ContentType = ContentTypeIn;
                     S3PutReq.Metadata.Add("Content-Type", ContentTypeIn);
                     S3PutReq.Metadata.Add("Content-Length", SourceLength.ToString());
                     S3PutReq.BucketName = this.LocalContainer.BucketName;
@@ -727,7 +727,8 @@ namespace WelsaRex
                 InitiateMultipartUploadRequest initiateRequest = new InitiateMultipartUploadRequest
                 {
                     BucketName = this.LocalContainer.BucketName,
-                    Key = this.LocalContainer.FormatKey(this.Name)
+                    Key = this.LocalContainer.FormatKey(this.Name),
+                    ContentType = ContentTypeIn
                 };
 
                 initiateRequest.Metadata.Add("Content-Type", ContentTypeIn);

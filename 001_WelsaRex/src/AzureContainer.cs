@@ -186,7 +186,7 @@ namespace WelsaRex
 
         /// <summary>
         /// Sets no-retry and the timeout on the shared client, then lists containers to prove the
-        /// account works. Finding the container does not affect the result.
+        /// account works. When ContainerMustExist, a container that is not found gives 2099.
         /// </summary>
         internal override bool Verify(Boolean ContainerMustExist)
         {

@@ -62,7 +62,8 @@ namespace BackEnd.Tests
         [Theory, MemberData(nameof(Providers))]
         public void ItemsAreWrittenReadListedAndDeleted(string Provider)
         {
-            SubContainer Sub = new SubContainer(Open(Provider), "docs");
+            string Name = NewName();
+            SubContainer Sub = new SubContainer(Open(Provider, Provider == "AmazonS3" ? Name + "/in" : Name), "docs");
             string Text = "", Type = "";
             byte[] Bytes = null;
             Assert.True(Sub.SetItem("hello", "text/plain", "a/one.txt"));
@@ -70,7 +71,7 @@ namespace BackEnd.Tests
             Assert.True(Sub.SetItem(new MemoryStream(Encoding.UTF8.GetBytes("streamed")), "text/plain", "b/three.txt"));
             string Source = Path.Combine(TestHost.TempFolder(), "four.txt");
             File.WriteAllText(Source, "0123456789");
-            Assert.True(Sub.SetItemFromFile(Source, "text/plain", "b/four.txt"));
+            Assert.True(Sub.SetItemFromFile(Source, "text/x-own", "b/four.txt"));
             Assert.True(Sub.GetItem(ref Text, ref Type, "a/one.txt"));
             Assert.Equal("hello", Text);
             Assert.True(Sub.GetItem(ref Bytes, ref Type, "a/two.bin"));
@@ -90,7 +91,9 @@ namespace BackEnd.Tests
             DataItem Item;
             Assert.True(Sub.ReferenceItem(out Item, "a/one.txt"));
             Assert.Equal(Provider == "Disk" ? "unknown/unknown" : "text/plain", Item.ContentType);
-            Assert.EndsWith("docs/a/one.txt", Item.AbsolutePath.Replace('\\', '/'));
+            Assert.EndsWith(Provider == "AmazonS3" ? Name + ".s3.amazonaws.com/in/docs/a/one.txt" : "docs/a/one.txt", Item.AbsolutePath.Replace('\\', '/'));
+            Assert.True(Sub.ReferenceItem(out Item, "b/four.txt"));
+            Assert.Equal(Provider == "Disk" ? "unknown/unknown" : "text/x-own", Item.ContentType);
 
             string[] Listed;
             Assert.True(Sub.ListItems(out Listed, "a/"));
@@ -146,11 +149,12 @@ namespace BackEnd.Tests
             Assert.True(Container.ReferenceItem(out Item, "large.bin"));
             var Percentages = new List<int>();
             Item.UpdateProgress += (Sender, Task, Percentage, Done, Total) => { lock (Percentages) Percentages.Add(Percentage); };
-            Assert.True(Item.SetFromFile(Source, "application/octet-stream", 1, Data.Length - 1), Item.CallResult.Text);
+            Assert.True(Item.SetFromFile(Source, "text/x-own", 1, Data.Length - 1), Item.CallResult.Text);
             byte[] Back = null;
             string Type = "";
             Assert.True(Item.Get(ref Back, ref Type));
             Assert.Equal(Data.Skip(1).ToArray(), Back);
+            Assert.Equal("text/x-own", Type);
             Assert.Contains(Percentages, Percentage => Percentage > 0 && Percentage < 100);
         }
 
