@@ -28,7 +28,7 @@ static class Program
         {
             HostSettings.SetMember("DOCUMENT_ROOT", Path.GetFullPath(Args[0]).TrimEnd('/', '\\'));
             HostSettings.SetMember("SessionFolders.Path", SessionFolder + "/");
-            HostSettings.SetMember("SessionFolders.Url", "/session");
+            HostSettings.SetMember("SessionFolders.Url", "/session/");
             HostSettings.SetMember("MIMETypesFile", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mime.types"));
             HostSettings.SetMember("SERVER_PORT", int.Parse(Args[1]));
             Settings = new ServerSettings(HostSettings);
@@ -91,7 +91,7 @@ static class Program
                     Response.Status_Code = "404";
                     Response.Reason_Phrase = Server.StatusDescription(404);
                     Response.Mime_Type = "text/html";
-                    Response.Write(Server.StatusText(404));
+                    Response.Write("The requested URL " + System.Web.HttpUtility.HtmlEncode(Request.ServerVariables["SCRIPT_NAME"]) + " was not found on this server.");
                 }
                 string AcceptEncoding = Request.ServerVariables["HTTP_ACCEPT_ENCODING"] ?? "";
                 byte[] Output = A5ResponseLegacyOutput.AllOutput(Response, "HTTP/1.1", AcceptEncoding.Contains("gzip"), Server, false, "", Request.HttpMethod == "HEAD", Request.UserAgent);

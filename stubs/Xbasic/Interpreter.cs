@@ -47,11 +47,11 @@ namespace Xbasic
 		/// </summary>
 		static XBasicValue HostSettings()
 		{
-			string SessionPath = Path.Combine(Path.GetTempPath(), "a5session_" + Guid.NewGuid().ToString("N"));
+			string SessionPath = Path.Combine(Path.GetTempPath(), "a5session_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory(SessionPath);
 			XBasicValue Folders = new XBasicValue("P");
 			Folders.Members["Path"] = SessionPath;
-			Folders.Members["Url"] = "/session";
+			Folders.Members["Url"] = "/session/";
 			XBasicValue Settings = new XBasicValue("P");
 			Settings.Members["SessionFolders"] = Folders;
 			return Settings;

@@ -165,6 +165,7 @@ namespace BackEnd.Tests
             Assert.All(Called, Name => Assert.Contains(Name, Members));
             var Frame = new A5WVariableFrame(Path.GetTempPath(), INETServerMacros.GetA5SecurityMacros() + Macros);
             Assert.True(Frame.CallResult.Success, Frame.CallResult.Text);
+            Assert.StartsWith("Context.Security.GetUserRoles(a)", (string)new A5WVariableFrame(Path.GetTempPath(), Macros).Macros.GetMember("a5ws_get_user_assignments"));
         }
     }
 }

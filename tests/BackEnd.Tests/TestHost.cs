@@ -25,7 +25,7 @@ namespace BackEnd.Tests
             {
                 Host.SetMember("DOCUMENT_ROOT", DocumentRoot);
                 Host.SetMember("SessionFolders.Path", TempFolder() + "/");
-                Host.SetMember("SessionFolders.Url", "/session");
+                Host.SetMember("SessionFolders.Url", "/session/");
                 Host.SetMember("MIMETypesFile", Path.Combine(Path.GetDirectoryName(typeof(TestHost).Assembly.Location), "mime.types"));
                 More?.Invoke(Host);
                 return new ServerSettings(Host, MaxSessions);

@@ -23,6 +23,8 @@ namespace BackEnd.Tests
             Assert.Equal("axcx", Util.ReplaceAll("abcb", "B", "x", true, 1));
             Assert.Equal("abcx", Util.ReplaceAll("abcb", "b", "x", false, 2));
             Assert.Equal("xbcb", Util.ReplaceAll("abcb", "a", "x", false, 1, 1));
+            Assert.Equal("a+b+c+d", Util.ReplaceAll("a-b-c-d", "-", "+"));
+            Assert.Equal("1 1 1", Util.ReplaceAllCI("One one ONE", "one", "1"));
             Assert.Equal("two", Util.Word("one,two,three", 2, ","));
             Assert.Equal(3, Util.WordCount("a,b,c,", ","));
             Assert.Equal("ab", Util.Left("abc", 2));

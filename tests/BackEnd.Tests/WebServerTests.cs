@@ -33,6 +33,8 @@ namespace BackEnd.Tests
         {
             var FromIni = new ServerSettings();
             Assert.StartsWith(Path.GetTempPath(), FromIni.SessionFolders.Path);
+            using (var FromHost = new A5WebServer(FromIni, -1))
+                Assert.True(Directory.Exists(Path.Combine(FromIni.SessionFolders.Path, FromHost.GetSession().SessionId)));
             var Given = TestHost.Settings(Root, 5, Host => { Host.SetMember("Autostart", true); Host.SetMember("SERVER_PORT", 8080); });
             Assert.True(Given.Autostart);
             Assert.False(Given.AllowDirBrowse);
@@ -55,6 +57,8 @@ namespace BackEnd.Tests
             Assert.Equal("/docs/index.a5w", Folder.ScriptName);
             Server.GetRequestContext(out Missing, "/../nothing.html");
             Assert.False(Missing.Exists);
+            Server.GetRequestContext(out Missing, "/session/abc/page.a5w");
+            Assert.Equal("abc", Missing.TargetSession);
             Assert.Throws<XBasicReturnCodeException>(() => new RequestContext(TestHost.Request("GET / HTTP/1.1\r\n\r\n").SetMemberAndReturn("ScriptName"), Server.Settings));
         }
 
@@ -138,6 +142,7 @@ namespace BackEnd.Tests
                 Assert.Equal("yes", Request.ServerVariables["HTTP_X_TEST"]);
                 Assert.Equal("shop.test", Request.ServerVariables["HTTP_HOST"]);
                 Assert.Equal("POST", Request.HttpMethod);
+                Assert.Equal("POST", Request.ServerVariables["REQUEST_METHOD"]);
                 Assert.Equal("tester", Request.UserAgent);
                 Assert.Equal(Body.Length, Request.ContentLength);
                 Assert.Equal(Context.Filename.Complete, Request.ServerVariables["SCRIPT_TRANSLATED"]);
@@ -239,6 +244,12 @@ namespace BackEnd.Tests
         {
             File.WriteAllBytes(Path.Combine(Root, "favicon.ico"), new byte[] { 0, 0, 1, 0 });
             Assert.Equal(new byte[] { 0, 0, 1, 0 }, new A5wFavicon(Root).Content);
+            File.SetLastWriteTimeUtc(Path.Combine(Root, "favicon.ico"), new DateTime(2024, 1, 2, 7, 8, 9, DateTimeKind.Utc));
+            string Zone = System.Environment.GetEnvironmentVariable("TZ");
+            System.Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try { Assert.Equal("Tue, 02 Jan 2024 07:08:09 GMT", new A5wFavicon(Root).Timestamp); }
+            finally { System.Environment.SetEnvironmentVariable("TZ", Zone); TimeZoneInfo.ClearCachedData(); }
             Assert.Null(new A5wFavicon(Path.Combine(Root, "docs")).Content);
         }
 
@@ -281,14 +292,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void StandaloneContextParsesItsOwnRequest()
+        public void ContextsParseTheirRequestAndReadTheConfiguration()
         {
             using (var Context = new StandaloneContext())
             {
                 Assert.Equal("GET", Context.Request.ServerVariables["HTTP_METHOD"]);
                 Assert.Equal("foo.bar", Context.Request.ServerVariables["HTTP_HOST"]);
+                Assert.Equal("GET", Context.Request.HttpMethod);
+                Assert.Equal("foo.bar", Context.Request.Host);
                 Assert.NotNull(Context.Session.SessionId);
                 Assert.Equal("", Context.ApplicationConfiguration.GetConstant("x"));
+                using (var InFolder = new A5WServerContext((A5Request)Context.Request, Context.Response, TestHost.TempFolder() + "/"))
+                    Assert.Equal("", InFolder.ApplicationConfiguration.GetConstant("x"));
             }
         }
     }

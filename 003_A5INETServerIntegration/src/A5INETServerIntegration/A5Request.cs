@@ -158,7 +158,7 @@ namespace A5INETServerIntegration
                 // No reverse lookup is done, so REMOTE_HOST is always the client IP address.
                 m_ASPServerVariables.Set("REMOTE_HOST", m_ASPServerVariables.Get("REMOTE_ADDR"));
                 m_ASPServerVariables.Set("REMOTE_USER", string.Empty);
-                m_ASPServerVariables.Set("REQUEST_METHOD", "");	//GET, POST
+                m_ASPServerVariables.Set("REQUEST_METHOD", Convert.ToString(m_Request.GetMember("REQUEST_METHOD")));	//GET, POST
                 m_ASPServerVariables.Set("SCRIPT_NAME", Convert.ToString(m_Request.GetMember("ScriptName")));	//The scripts virtual path inc. Application
                 // A null complete path is stored as an empty string, so a read never returns null
                 // for this key.

@@ -61,9 +61,8 @@ namespace A5INETServerIntegration
             m_IsLivePreview = IsLivePreview;
             m_Request = Request;
             m_Response = Response;
-            // Unlike the other constructor, this one never assigns m_ApplicationConfiguration, so
-            // ApplicationConfiguration returns null for contexts built this way.
             m_Security = new A5INETSecurityContext(this);
+            m_ApplicationConfiguration = new A5INETApplicationConfiguration(this);
             // The XBasicSession wrapper is disposed as soon as the session context has been built
             // from it. Only the A5INETSessionContext is kept.
             using (XBasicSession Session = new XBasicSession(SessionHandle, true))

@@ -333,7 +333,7 @@ namespace A5INETServerIntegration
 			macro a5ws_get_guid_from_ulink(a)		as if(.t., ""</t>, "")							' a5ws_get_guid_from_ulink(a,request)
 			macro a5ws_get_page_list()				as a5ws_get_page_list(request)
 			macro a5ws_get_security_ques()			as Context.Security.SecurityQuestionList
-			macro a5ws_get_user_assignments(a)		as Context.Security.GetUserRoles()				' a5ws_get_user_assignments(a,request)
+			macro a5ws_get_user_assignments(a)		as Context.Security.GetUserRoles(a)				' a5ws_get_user_assignments(a,request)
 			macro a5ws_get_user_values(a)			as a5ws_get_user_values(a,request)
 			macro a5ws_get_users()					as Context.Security.GetUsers()					' a5ws_get_users(request,.t.)
 			macro a5ws_get_users(a)					as Context.Security.GetUsers()					' a5ws_get_users(request,.t.)

@@ -38,8 +38,8 @@ namespace A5INETServerIntegration
 			{
 				m_Session = new A5INETSessionContext(xbasicSession, 0, @"c:\a5webroot", false, false);
 
-				using (XBasicObject RequestObject = xbasicSession.CreateInstance("WebRequest"))
-				{
+				// The request object is handed to A5Request, which keeps and disposes it.
+				XBasicObject RequestObject = xbasicSession.CreateInstance("WebRequest");
 					// The request is parsed from a fixed GET line, and the script name read back
 					// from it selects the cached request context.
 					RequestObject.Invoke("InitFromString", "GET /index.a5w HTTP/1.1\r\nHost: foo.bar\r\n\r\n");
@@ -50,7 +50,6 @@ namespace A5INETServerIntegration
 					// name.
 					myContextCache.Get(out myContext, RequestObject.GetMember("ScriptName") as string);
 					m_Request = new A5Request(RequestObject, myContext, myScriptMatchSettings);
-				}
 			}
 
 			m_Response = new A5ResponseWithLegacy();

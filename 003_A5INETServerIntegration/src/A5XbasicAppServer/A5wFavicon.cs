@@ -65,12 +65,12 @@ namespace A5XbasicAppServer
 				{
 					if (m_UseFilesystem)
 					{
-						IcoDateTime = File.GetLastWriteTime(m_IcoFile);
+						IcoDateTime = File.GetLastWriteTimeUtc(m_IcoFile);
 					}
 					else
 					{
 						//return embedded ico image date
-						IcoDateTime = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);
+						IcoDateTime = File.GetLastWriteTimeUtc(Assembly.GetExecutingAssembly().Location);
 					}
 				}
 				catch

@@ -1109,9 +1109,8 @@ namespace DrasaFen {
             int search_len = Search.Length;
             if (Occurrence >= 1) {
                 k = (int)At(Search, Target, Occurrence, CaseInsensitive);
-            } else if (Occurrence < 0) {
-                k = (int)At(Search, Target, Occurs(Search, Target, CaseInsensitive) + Occurrence, CaseInsensitive);
             }
+            // A negative Occurrence, the default, replaces from the first match on.
             // At gives a 1-based position; the copy and the search below take a 0-based index.
             if (k > 0) k -= 1;
             result.Append(Target.Substring(0, k));
