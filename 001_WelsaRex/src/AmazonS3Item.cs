@@ -381,8 +381,9 @@ namespace WelsaRex
 
                 Stream OutputStream = Result.ResponseStream;
                 // The body is copied from the stream's current position. The target stream is
-                // neither rewound nor closed.
+                // neither rewound nor closed; the response stream is closed after the copy.
                 OutputStream.CopyTo(Data);
+                OutputStream.Close();
             }
             catch (Exception Err)
             {
@@ -667,11 +668,12 @@ namespace WelsaRex
             catch (Exception Err)
             {
                 // If a failure happens after BeginUpload, the pending upload is ended here before
-                // the error is recorded.
+                // the error is recorded. When the failure came from EndUpload itself, ending it
+                // again throws the same error, which Err already holds.
                 if (Client != null)
                 {
                     if (AsyncResult != null)
-                        Client.EndUpload(AsyncResult);
+                        try { Client.EndUpload(AsyncResult); } catch (Exception) { }
                 }
 
                 this.CallResult = new CallResult(Err);

@@ -160,6 +160,7 @@ namespace WelsaRex
             ListResult = "";
             try
             {
+                ClearErrors();
                 Boolean DoPrefix = !String.IsNullOrEmpty(Prefix);
 
                 // List items

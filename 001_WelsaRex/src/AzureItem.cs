@@ -272,8 +272,7 @@ namespace WelsaRex
 
 
         /// <summary>
-        /// Buffers the whole blob in memory. Size is taken before the download, so if the blob
-        /// changes in between, ReadBytes returns at most the earlier length.
+        /// Buffers the whole blob in memory and returns all that was downloaded.
         /// </summary>
         public override bool Get(ref byte[] Data, ref string ContentTypeResult)
         {
@@ -301,7 +300,7 @@ namespace WelsaRex
                 BinaryReader Reader = new BinaryReader(CopyStream);
 
                 // Read bytes
-                Data = Reader.ReadBytes((int)Total);
+                Data = Reader.ReadBytes((int)CopyStream.Length);
                 // Read after the download so it comes from the cached reference attributes.
                 ContentTypeResult = this.ContentType;
 

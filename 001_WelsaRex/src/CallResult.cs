@@ -12,6 +12,9 @@ namespace WelsaRex
     public class CallResult
     {
         protected int    m_ResultCode;
+        // The stored text goes into the data contract under the name Text, not the decorated text
+        // that the property shows, so a round trip does not repeat the native lines.
+        [DataMember(Name = "Text")]
         protected String m_Text   = String.Empty;
         protected bool   m_Warning;
         protected int    m_NativeCode;
@@ -32,7 +35,6 @@ namespace WelsaRex
             get { return m_ResultCode; }
             set { m_ResultCode = value; }
         }
-        [DataMember]
         public String  Text 
         {
             get

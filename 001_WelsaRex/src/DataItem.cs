@@ -291,7 +291,7 @@ namespace WelsaRex
         }
 
         /// <summary>
-        /// Raise a progress event (this is the only REAL place Upload to a user interface).
+        /// Raise a progress event (this is the only REAL place progress goes to a user interface).
         /// </summary>
         /// <param name="Task"></param>
         /// <param name="TaskCompleted"></param>
@@ -301,7 +301,7 @@ namespace WelsaRex
         {
             if (TaskCompleted < TaskTotal && m_ProgressEvent != null)
             {
-                m_ProgressEvent(this, "Upload", Util.ComputePercentage(TaskCompleted, TaskTotal), TaskCompleted, TaskTotal);
+                m_ProgressEvent(this, Task, Util.ComputePercentage(TaskCompleted, TaskTotal), TaskCompleted, TaskTotal);
             }
         }
 
@@ -335,7 +335,7 @@ namespace WelsaRex
                 // --- b) the new percentage computes different, so send it
                 lock(this)
                 {
-                    m_ProgressEvent(this, "Upload", Util.ComputePercentage(NewCompleted, TaskTotal), NewCompleted, TaskTotal);
+                    m_ProgressEvent(this, Task, Util.ComputePercentage(NewCompleted, TaskTotal), NewCompleted, TaskTotal);
                 }
             }
         }

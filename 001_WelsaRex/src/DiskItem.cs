@@ -34,7 +34,7 @@ namespace WelsaRex
         /// <param name="dwReserverd"></param>
         /// <returns>HResult</returns>
         [DllImport("urlmon.dll", CharSet = CharSet.Auto)]
-        private extern static UInt32 FindMimeFromData(UInt32 pBC, [MarshalAs(UnmanagedType.LPStr)] string pwzUrl, [MarshalAs(UnmanagedType.LPArray)] byte[] pBuffer, UInt32 cbSize, [MarshalAs(UnmanagedType.LPStr)] string pwzMimeProposed, UInt32 dwMimeFlags, out UInt32 ppwzMimeOut, UInt32 dwReserverd);
+        private extern static UInt32 FindMimeFromData(UInt32 pBC, [MarshalAs(UnmanagedType.LPStr)] string pwzUrl, [MarshalAs(UnmanagedType.LPArray)] byte[] pBuffer, UInt32 cbSize, [MarshalAs(UnmanagedType.LPStr)] string pwzMimeProposed, UInt32 dwMimeFlags, out IntPtr ppwzMimeOut, UInt32 dwReserverd);
 
         /// <summary>
         /// Initializes a new storage Item described by its name in a directory in a container.
@@ -163,7 +163,7 @@ namespace WelsaRex
                     // unread tail stays zero.
                     byte[] HeadStream = new byte[256];
 
-                    using (FileStream InFileStream = new FileStream(FileName, System.IO.FileMode.Open))
+                    using (FileStream InFileStream = new FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
                         // Only the first 256 bytes are read, to limit the cost of each
                         // content-type lookup.
@@ -175,12 +175,11 @@ namespace WelsaRex
 
                     try
                     {
-                        UInt32 num;
+                        IntPtr p;
 
-                        // On success, num holds a pointer to a Unicode string allocated by the
+                        // On success, p holds a pointer to a Unicode string allocated by the
                         // call. It is copied into a managed string and then freed.
-                        FindMimeFromData(0, null, HeadStream, 256, null, 0, out num, 0);
-                        IntPtr p = new System.IntPtr(num);
+                        FindMimeFromData(0, null, HeadStream, 256, null, 0, out p, 0);
                         ReturnValue = Marshal.PtrToStringUni(p);
                         Marshal.FreeCoTaskMem(p);
                     }
@@ -766,7 +765,8 @@ namespace WelsaRex
                         {
                             // Raise the DataStart event
 
-                            FireStartEvent("Set", Source.Length);
+                            // A stream that cannot seek has no length; its total is given as -1.
+                            FireStartEvent("Set", Source.CanSeek ? Source.Length : -1);
 
                             // Copying starts at the current position of Source, not at its
                             // beginning.
@@ -776,7 +776,7 @@ namespace WelsaRex
 
                             // Raise the DataComplete event
 
-                            FireCompleteEvent("Set", Source.Length);
+                            FireCompleteEvent("Set", Source.CanSeek ? Source.Length : -1);
                         }
                         catch (Exception)
                         {

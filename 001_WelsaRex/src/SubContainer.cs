@@ -125,7 +125,7 @@ namespace WelsaRex
         public bool CopyItemTo(SubContainer TargetContainer, string ItemName)
         {
             // The same relative name is used under both prefixes. The result is returned but this
-            // CallResult is not updated.
+            // CallResult is not updated; the container's holds the error.
             return m_Container.CopyItemTo(FullPath(ItemName), TargetContainer.m_Container, TargetContainer.FullPath(ItemName));
         }
 
@@ -139,10 +139,13 @@ namespace WelsaRex
             }
             foreach (string CurrentItem in Items)
             {
-                // The copy result is ignored, so true means only that the listing succeeded.
-                CopyItemTo (TargetContainer, CurrentItem);
+                // Every item is tried; a failed copy is kept as the result.
+                if (!CopyItemTo (TargetContainer, CurrentItem))
+                {
+                    CallResult = m_Container.CallResult;
+                }
             }
-            return true;
+            return CallResult.Success;
         }
 
         public bool CopyNewContentsTo (SubContainer TargetContainer)
@@ -172,11 +175,14 @@ namespace WelsaRex
                 }
                 if (NewItem)
                 {
-                    // As in CopyContentsTo, a failed copy does not change the returned value.
-                    CopyItemTo(TargetContainer, Item);
+                    // As in CopyContentsTo, a failed copy is kept as the result.
+                    if (!CopyItemTo(TargetContainer, Item))
+                    {
+                        CallResult = m_Container.CallResult;
+                    }
                 }
             }
-            return true;
+            return CallResult.Success;
         }
 
         public bool DeleteItem(string TargetPath)
@@ -185,8 +191,8 @@ namespace WelsaRex
             {
                 ClearErrors();
                 DataItem Item = null;
-                // When ReferenceItem fails, CallResult stays cleared, so this returns true even
-                // though nothing was done; the other item methods below behave the same.
+                // When ReferenceItem fails, it leaves the container's error in CallResult; the
+                // other item methods below rely on the same.
                 if (ReferenceItem (out Item, TargetPath))
                 {
                     if (!Item.Delete())
@@ -383,7 +389,9 @@ namespace WelsaRex
 
         public bool ReferenceItem(out DataItem Item, string TargetPath)
         {
-            return m_Container.ReferenceItem(out Item, Prefix + "/" + TargetPath);
+            bool Referenced = m_Container.ReferenceItem(out Item, Prefix + "/" + TargetPath);
+            if (!Referenced) CallResult = m_Container.CallResult;
+            return Referenced;
         }
 
         public bool SaveItemToFile (string SourcePath, string TargetPath)

@@ -21,13 +21,14 @@ namespace WelsaRex
 
         /// <summary>Zeroes out the memory pointed to by the given string.</summary>
         /// <param name="Destination">The string whose memory should be zeroed out.</param>
-        /// <param name="Length">The number of bytes to zero out. If this number is larger
+        /// <param name="Length">The number of bytes to zero out, two for each character. The string is
+        /// passed as a pointer to its own characters, not to a copy. If this number is larger
         /// than the string's length, other memory locations will be written to which may result in application crashes.</param>
         /// <returns>True if the memory was zeroed out, otherwise false.</returns>
         /// <remarks>See http://msdn.microsoft.com/en-us/library/windows/desktop/aa366720(v=vs.85).aspx</remarks>
         /// <example>ZeroMemory(password, Len(password))</example>
         [DllImport("KERNEL32.DLL", EntryPoint = "RtlZeroMemory")]
-        public static extern bool ZeroMemory(ref string Destination, int Length);
+        public static extern bool ZeroMemory([MarshalAs(UnmanagedType.LPWStr)] string Destination, int Length);
 
 
 
@@ -183,6 +184,8 @@ namespace WelsaRex
             RSA.PersistKeyInCsp = false;
             string Private = RSA.ToXmlString(true);
             string Public = RSA.ToXmlString(false);
+            // Releases the key, so that the next call does not load it again from the container.
+            RSA.Clear();
 
             // Write out the key pair
             PrivateKey = Private;
@@ -191,9 +194,12 @@ namespace WelsaRex
 
         public static string GenerateTripleDESEncryptionKey()
         {
-            // Generates a 24 character TripleDES key string.
+            // Generates a 24 character TripleDES key string. The key is read back as ASCII, so
+            // each byte is kept to 7 bits.
             TripleDES Provider = TripleDES.Create();
-            return  System.Text.Encoding.ASCII.GetString(Provider.Key);
+            byte[] Key = Provider.Key;
+            for (int i = 0; i < Key.Length; i++) Key[i] &= 0x7F;
+            return  System.Text.Encoding.ASCII.GetString(Key);
         }
 
         internal static void TransformFile(string InputFile, string OutputFile, string Key, bool Encrypt= true)

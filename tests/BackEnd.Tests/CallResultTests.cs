@@ -18,6 +18,12 @@ namespace BackEnd.Tests
             Assert.Equal(4100, Named.Code);
             Assert.StartsWith("Loading failed", Named.Text);
             Assert.Contains("cause", Named.NativeText);
+
+            var Stream = new System.IO.MemoryStream();
+            var Serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(WelsaRex.CallResult));
+            Serializer.WriteObject(Stream, new WelsaRex.CallResult(7, "bad", 5, "native"));
+            Stream.Position = 0;
+            Assert.Equal(new WelsaRex.CallResult(7, "bad", 5, "native").Text, ((WelsaRex.CallResult)Serializer.ReadObject(Stream)).Text);
         }
 
         [Fact]

@@ -94,8 +94,27 @@ namespace BackEnd.Tests
             Assert.EndsWith(Provider == "AmazonS3" ? Name + ".s3.amazonaws.com/in/docs/a/one.txt" : "docs/a/one.txt", Item.AbsolutePath.Replace('\\', '/'));
             Assert.True(Sub.ReferenceItem(out Item, "b/four.txt"));
             Assert.Equal(Provider == "Disk" ? "unknown/unknown" : "text/x-own", Item.ContentType);
+            Assert.Equal(10, Item.Size);
+            Assert.True(Item.Set(new MemoryStream(new byte[12]), "application/octet-stream"));
+            Assert.True(Item.Get(ref Bytes, ref Type));
+            Assert.Equal(12, Bytes.Length);
+            if (Provider == "Disk")
+            {
+                // A file that another reader holds open can still be read, and a stream that
+                // cannot seek can still be written.
+                using (File.Open(Item.AbsolutePath.Substring("file://".Length), FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.Equal("unknown/unknown", Item.ContentType);
+                    Assert.True(Item.CallResult.Success, Item.CallResult.Text);
+                }
+                var Zipped = new MemoryStream(DrasaFen.Util.GzipBlob(Encoding.UTF8.GetBytes("unzipped")));
+                Assert.True(Item.Set(new System.IO.Compression.GZipStream(Zipped, System.IO.Compression.CompressionMode.Decompress), "text/plain"), Item.CallResult.Text);
+                Assert.True(Item.Get(ref Text, ref Type));
+                Assert.Equal("unzipped", Text);
+            }
 
             string[] Listed;
+            Assert.False(Sub.Container.CopyItemTo("none.txt", Sub.Container, "none2.txt"));
             Assert.True(Sub.ListItems(out Listed, "a/"));
             Assert.Equal(new[] { "a/one.txt", "a/two.bin" }, Listed.OrderBy(Name => Name).ToArray());
             Assert.True(Sub.DeleteItem("a/one.txt"));
@@ -133,6 +152,16 @@ namespace BackEnd.Tests
             Assert.True(Source.CopyContentsTo(Target));
             Assert.True(Target.GetItem(ref Text, ref Type, "2.txt"));
             Assert.Equal("changed", Text);
+
+            // A target folder that is a file takes no copies, and both copies say so.
+            string Blocker = Path.Combine(TestHost.TempFolder(), "file");
+            File.WriteAllText(Blocker, "");
+            DataContainer Broken;
+            DataContainer.Open(out Broken, "Provider='Disk';Timeout='10000';Container='" + Blocker + "';");
+            var Nowhere = new SubContainer(Broken, "dst");
+            Assert.False(Source.CopyContentsTo(Nowhere));
+            Assert.False(Source.CopyNewContentsTo(Nowhere));
+            Assert.True(Source.CallResult.Error);
         }
 
         [Theory]
@@ -156,6 +185,14 @@ namespace BackEnd.Tests
             Assert.Equal(Data.Skip(1).ToArray(), Back);
             Assert.Equal("text/x-own", Type);
             Assert.Contains(Percentages, Percentage => Percentage > 0 && Percentage < 100);
+            if (Provider == "AmazonS3")
+            {
+                // A whole file goes through the transfer utility; a bucket that is not there fails it.
+                DataContainer Missing;
+                DataContainer.Open(out Missing, ConnectionString(Provider, NewName()));
+                Assert.True(Missing.ReferenceItem(out Item, "large.bin"));
+                Assert.False(Item.SetFromFile(Source, "text/x-own"));
+            }
         }
 
         [Fact]
@@ -239,6 +276,9 @@ namespace BackEnd.Tests
             Assert.Equal("secret", Opened);
             string Cipher;
             string Key = Util.GenerateTripleDESEncryptionKey();
+            // Random bytes above 127 would all read back as '?': about half of the key.
+            string Keys = Key + Util.GenerateTripleDESEncryptionKey() + Util.GenerateTripleDESEncryptionKey() + Util.GenerateTripleDESEncryptionKey();
+            Assert.InRange(Keys.Count(Character => Character == '?'), 0, 24);
             Util.TripleDESEncrypt(out Cipher, "plain text", Key);
             Util.TripleDESDecrypt(out Opened, Cipher, Key);
             Assert.Equal("plain text", Opened);
