@@ -882,13 +882,13 @@ internal partial class Module1
 				catch (OutOfMemoryException)
 				{
 					// If that allocation fails, it retries with room for only 2 more slots (8
-					// bytes) but raises the size count by 4.
+					// bytes) and raises the size count by those 2.
 					IntPtr ptr4 = new IntPtr((int)(*__pexit_list_size * 4 + 8));
 					IntPtr intPtr2 = Marshal.ReAllocHGlobal(new IntPtr(ptr), ptr4);
 					// The end pointer is rebased onto the new block using its old offset.
 					ptr2 = (delegate*<void>*)((byte*)intPtr2.ToPointer() + ((byte*)ptr2 - (byte*)ptr));
 					ptr = (delegate*<void>*)intPtr2.ToPointer();
-					*__pexit_list_size = *__pexit_list_size + 4;
+					*__pexit_list_size = *__pexit_list_size + 2;
 				}
 			}
 			*ptr2 = func;

@@ -535,7 +535,7 @@ internal partial class Module1
 
 	internal unsafe static std.AllocatorSlot* AssignAllocator(std.AllocatorSlot* self, std.AllocatorSlot* other)
 	{
-		return other;
+		return self;
 	}
 
 	internal unsafe static CA5DatumSuccinct* CopyRangeToDest(std.IteratorPosition _First, std.IteratorPosition _Last, CA5DatumSuccinct* _Dest, std.AllocatorSlot* _Al)

@@ -13,6 +13,8 @@ namespace A5ReportServer
 
 		public static string quitRequest;
 
+		private static readonly object queueLock = new object();
+
 		public string requestId;
 
 		public string definition;
@@ -75,18 +77,25 @@ namespace A5ReportServer
 			ReportRequest reportRequest = FindRequest(name);
 			if (reportRequest != null)
 			{
-				List<ReportRequest> list = new List<ReportRequest>();
-				list.AddRange(requestQueue);
-				list.Remove(reportRequest);
-				requestQueue = list.ToArray();
-				if (!reportRequest.done && Module1.fix != null)
+				// One drop at a time replaces the queue; a request that another drop removed first
+				// is not counted again.
+				lock (queueLock)
 				{
-					byte* entry = (byte*)Module1.fix;
-					int num = *(int*)(entry + 12);
-					if (num > 0)
+					List<ReportRequest> list = new List<ReportRequest>();
+					list.AddRange(requestQueue);
+					if (list.Remove(reportRequest))
 					{
-						*(int*)(entry + 12) = num - 1;
-						*(int*)(entry + 20) += 1;
+						requestQueue = list.ToArray();
+						if (!reportRequest.done && Module1.fix != null)
+						{
+							byte* entry = (byte*)Module1.fix;
+							int num = *(int*)(entry + 12);
+							if (num > 0)
+							{
+								*(int*)(entry + 12) = num - 1;
+								*(int*)(entry + 20) += 1;
+							}
+						}
 					}
 				}
 				return reportRequest.status;
