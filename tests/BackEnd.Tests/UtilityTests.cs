@@ -32,6 +32,9 @@ namespace BackEnd.Tests
             Assert.Equal("  7", Util.PadLeft("7", 3));
             Assert.True(Util.InList("b", "a", "b"));
             Assert.Equal("\"say \\\"hi\\\"\"", Util.Quote("say \"hi\""));
+            Assert.Equal("1 2 3", Util.ReplaceAllMultiple("a b c", "a\r\n\r\nb\r\nc", "1\r\n\r\n2\r\n3"));
+            Assert.Equal(1, Util.WordIndexFromCharacterIndex("ab,cd", 2, ","));
+            Assert.Equal(2, Util.WordIndexFromCharacterIndex("ab,cd", 5, ","));
             Assert.Equal("&lt;b&gt;", Util.HTMLEscape("<b>"));
         }
 
@@ -39,6 +42,13 @@ namespace BackEnd.Tests
         public void NumbersDatesAndConversions()
         {
             Assert.Equal(12.5, Util.Val(" 12.5kg"));
+            Assert.Equal(-2.5, Util.Val("-2.5"));
+            Assert.False(Util.CharacterToLogical(""));
+            Assert.Equal(TimeSpan.FromHours(9), Util.CharacterToTime("9"));
+            Assert.Equal(true, Util.ConvertType(2.0, "L"));
+            Assert.Equal(1.5.ToString(), Util.ConvertType(1.5, "C"));
+            Assert.Equal(new DateTime(2009, 3, 15).ToString(), Util.ConvertType(new DateTime(2009, 3, 15), "C"));
+            Assert.ThrowsAny<FormatException>(() => Util.CharacterToDate("20090315"));
             Assert.Equal(3.14, Util.Round(3.14159, 2));
             Assert.True(Util.Between(5, 1, 10));
             Assert.Equal(new DateTime(2024, 3, 31), Util.AddMonths(new DateTime(2024, 1, 31), 2));
@@ -71,6 +81,12 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void HttpRequestWrapperSendsToTheResolvedAddress()
+        {
+            Assert.Equal("http://127.0.0.1:9/x", new A5HttpWebRequest("http://localhost:9/x").Address.ToString());
+        }
+
+        [Fact]
         public void StringExtensions()
         {
             Assert.Equal("b", "a\r\nb".Word(2));
@@ -81,6 +97,10 @@ namespace BackEnd.Tests
             Assert.Equal("", Builder.ToString());
             Builder.Indent(2);
             Assert.Equal("\t\t", Builder.ToString());
+            Assert.Equal("say \\\"hi\\\"", "say \"hi\"".EscapeLiterals());
+            Builder = new StringBuilder("\"");
+            Builder.EscapeLiterals();
+            Assert.Equal("\\\"", Builder.ToString());
         }
 
         [Fact]
@@ -98,6 +118,17 @@ namespace BackEnd.Tests
                 Assert.True(Cache.Add("big2", new byte[700 * 1024]).Success);
                 Assert.Equal(700 * 1024, ((byte[])Cache.Fetch("big1").ReturnDataValue).Length);
                 Assert.Equal(new byte[] { 1 }, (byte[])Cache.Fetch("a").ReturnDataValue);
+                // Another cache on the same folder writes a newer item under a key too long to be
+                // kept as a file name; fetched by its id, it takes the place of the older one.
+                string Long = new string('k', 200);
+                Assert.True(Cache.Add(Long, new byte[] { 1 }).Success);
+                using (var Other = new DataCache<byte[]>(1, Folder, ".b"))
+                {
+                    System.Threading.Thread.Sleep(20);
+                    Guid Newer = (Guid)Other.Add(Long, new byte[] { 2 }).ReturnDataValue;
+                    Assert.Equal(new byte[] { 2 }, (byte[])Cache.FetchByGuid(Newer).ReturnDataValue);
+                    Assert.Equal(Newer, Cache.GetGuidForKey(Long).ReturnDataValue);
+                }
             }
             Assert.False(Directory.Exists(Folder));
         }
@@ -182,6 +213,10 @@ namespace BackEnd.Tests
             Assert.True(Properties.Success, Properties.NativeText);
             Assert.Contains("Host", (string)Properties.ReturnDataValue);
             Assert.True(WindowsServices.Gac.GetAssemblies().Error);
+            // The assemblies are loaded in the clean domain only.
+            Types = WindowsServices.Gac.GetAssemblyTypes("System.Runtime.Caching, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
+            Assert.True(Types.Success, Types.Text + Types.NativeText);
+            Assert.DoesNotContain(AppDomain.CurrentDomain.GetAssemblies(), Loaded => Loaded.GetName().Name == "System.Runtime.Caching");
         }
 
         [Fact]

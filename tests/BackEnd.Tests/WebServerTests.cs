@@ -135,7 +135,7 @@ namespace BackEnd.Tests
             using (var Request = new A5Request(Raw, Context, Server.Settings))
             {
                 Assert.Equal("Ann Lee", Request.Form["name"]);
-                Assert.Equal("b", Request.Form["tag"]);
+                Assert.Equal("a,b", Request.Form["tag"]);
                 Assert.Equal("one two", Request.QueryString["q"]);
                 Assert.Equal("dark", Request.Cookies["theme"].Value);
                 Assert.Equal("yes", Request.Headers["X-Test"]);
@@ -214,6 +214,8 @@ namespace BackEnd.Tests
             }
             byte[] Css = A5ResponseLegacyOutput.AddSessionIDToCSS(Encoding.UTF8.GetBytes("a{background:url('i.png')} b{background:url('j.png?x=1')}"), "A5WSessionID=abc");
             Assert.Equal("a{background:url('i.png?A5WSessionID=abc')} b{background:url('j.png?x=1&A5WSessionID=abc')}", Encoding.UTF8.GetString(Css));
+            Css = A5ResponseLegacyOutput.AddSessionIDToCSS(Encoding.UTF8.GetBytes("/* café */ a{background:url('ü.png')}"), "A5WSessionID=abc");
+            Assert.Equal("/* café */ a{background:url('ü.png?A5WSessionID=abc')}", Encoding.UTF8.GetString(Css));
         }
 
         [Fact]

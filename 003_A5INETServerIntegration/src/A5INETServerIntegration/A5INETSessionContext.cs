@@ -48,10 +48,9 @@ namespace A5INETServerIntegration
                 m_SessionFolder = Path.GetTempPath();
             }
 
-            // Each session gets its own subfolder named after the identifier. Path.GetTempPath
-            // already ends with a separator. A caller-supplied SessionFolder needs one too, or the
-            // identifier is glued onto the last folder name instead of becoming a subfolder.
-            m_SessionFolder = m_SessionFolder + m_Identifier + "\\";
+            // Each session gets its own subfolder named after the identifier, with or without a
+            // trailing separator on the folder given.
+            m_SessionFolder = m_SessionFolder.TrimEnd('\\', '/') + "\\" + m_Identifier + "\\";
 
             try
             {

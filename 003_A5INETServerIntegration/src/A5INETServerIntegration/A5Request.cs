@@ -92,10 +92,9 @@ namespace A5INETServerIntegration
                             for (int j = 1; j <= cnt; j++)
                             {
                                 string FormValue = System.Text.Encoding.Default.GetString(ArgValue.Invoke("Value", j) as byte[]);
-                                // Set replaces, it does not append. When a field has several
-                                // values, only the last one survives. For example, a=1&a=2 leaves
-                                // Form["a"] as "2", not "1,2".
-                                m_ASPForm.Set(ArgName, FormValue);
+                                // Add appends, so a field with several values keeps them all. For
+                                // example, a=1&a=2 leaves Form["a"] as "1,2".
+                                m_ASPForm.Add(ArgName, FormValue);
                             }
                         }
                         else

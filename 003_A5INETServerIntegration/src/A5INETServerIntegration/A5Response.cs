@@ -47,9 +47,9 @@ namespace A5INETServerIntegration
         {
             m_BodyStream = new MemoryStream();
             m_BodyWriter = new BinaryWriter(m_BodyStream);
-            // ContentEncoding only reports this value; the string writer below always encodes as
-            // UTF-8.
-            m_Encoding = Encoding.Default;
+            // ContentEncoding only reports this value; it is the UTF-8 that the string writer
+            // below always encodes with.
+            m_Encoding = Encoding.UTF8;
             m_ContentType = "text/html";
             m_Cookies = new HttpCookieCollection();
             m_Headers = new NameValueCollection();

@@ -63,12 +63,9 @@ namespace A5INETServerIntegration
             m_Response = Response;
             m_Security = new A5INETSecurityContext(this);
             m_ApplicationConfiguration = new A5INETApplicationConfiguration(this);
-            // The XBasicSession wrapper is disposed as soon as the session context has been built
-            // from it. Only the A5INETSessionContext is kept.
-            using (XBasicSession Session = new XBasicSession(SessionHandle, true))
-            {
-                m_Session = new A5INETSessionContext(Session, 0, SessionFolder, false, false);
-            }
+            // The session context keeps the XBasicSession wrapper it is built from, so the wrapper
+            // stays open with it.
+            m_Session = new A5INETSessionContext(new XBasicSession(SessionHandle, true), 0, SessionFolder, false, false);
             if (GridCache != null)
                 m_GridCache = GridCache;
             else

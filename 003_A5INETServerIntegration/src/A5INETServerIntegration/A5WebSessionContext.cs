@@ -679,9 +679,13 @@ namespace A5INETServerIntegration
                 if (m_CallResult.Success)
                 {
                     string contentType = string.Empty;
-                    // The content type is read but not returned. Remove is passed only to
-                    // GetDataFromFileImpl, so in container mode a read never deletes the item.
+                    // The content type is read but not returned. With Remove, the item is deleted
+                    // once it has been read.
                     if (!m_SessionFileDataStorage.GetItem(ref Value, ref contentType, AddIdentifierToSessionFileKey(Key)))
+                    {
+                        m_CallResult = m_SessionFileDataStorage.CallResult;
+                    }
+                    else if (Remove && !m_SessionFileDataStorage.DeleteItem(AddIdentifierToSessionFileKey(Key)))
                     {
                         m_CallResult = m_SessionFileDataStorage.CallResult;
                     }

@@ -21,6 +21,7 @@ namespace A5INETServerIntegration
 		protected IA5Response m_Response;
 		protected IA5WebSecurityContext m_Security;
 		protected IA5WebSessionContext m_Session;
+		protected XBasicSession m_XBasicSession;
 		protected IA5ApplicationConfiguration m_ApplicationConfiguration;
 		protected DataCache<byte[]> m_GridCache;
 
@@ -32,9 +33,9 @@ namespace A5INETServerIntegration
 		{
 			m_ContextName = "Development";
 
-			// The session and request context are built while this XBasic session is open; it is
-			// disposed when this block ends.
-			using (XBasicSession xbasicSession = new XBasicSession(SessionHandle, true))
+			// The session and request context keep this XBasic session; it stays open until
+			// Dispose.
+			XBasicSession xbasicSession = m_XBasicSession = new XBasicSession(SessionHandle, true);
 			{
 				m_Session = new A5INETSessionContext(xbasicSession, 0, @"c:\a5webroot", false, false);
 
@@ -104,6 +105,7 @@ namespace A5INETServerIntegration
 					if (m_Session != null) m_Session.Dispose();
 					if (m_Response != null) m_Response.Dispose();
 					if (m_Request != null) m_Request.Dispose();
+					if (m_XBasicSession != null) m_XBasicSession.Dispose();
 				}
 
 				m_Disposed = true;

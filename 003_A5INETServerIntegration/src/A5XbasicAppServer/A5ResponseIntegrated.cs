@@ -23,7 +23,7 @@ namespace A5XbasicAppServer
 		protected bool m_Disposed;
 		protected string m_ContentType = "";
 		protected System.Web.HttpCookieCollection m_Cookies = new System.Web.HttpCookieCollection();
-		protected System.Text.Encoding m_Encoding = Encoding.Default;
+		protected System.Text.Encoding m_Encoding = Encoding.UTF8;
 		protected System.Collections.Specialized.NameValueCollection m_Headers = new System.Collections.Specialized.NameValueCollection();
 		protected string m_RedirectLocation = "";
 		protected int m_StatusCode = 200;

@@ -233,7 +233,8 @@ namespace A5XbasicAppServer
 					_CSS_Output.Append((char)MessageBody[_IndexA]);
 				}
 			}
-			return Encoding.UTF8.GetBytes(_CSS_Output.ToString());
+			// Each byte was appended as the char of the same value, so Latin-1 gives the bytes back.
+			return Encoding.GetEncoding(28591).GetBytes(_CSS_Output.ToString());
 		}
 	}
 }

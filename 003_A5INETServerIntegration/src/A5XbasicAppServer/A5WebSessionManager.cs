@@ -168,8 +168,8 @@ namespace A5XbasicAppServer
              
             try
             {
-                // This is the same lock that GetSession takes. UpdateSessionTimestamp and
-                // SessionExists read the cache without it.
+                // This is the same lock that GetSession, UpdateSessionTimestamp and SessionExists
+                // take.
                 lock (this)
                 {
                     removeKeys = new List<string>();
@@ -262,11 +262,14 @@ namespace A5XbasicAppServer
             A5INETServerIntegration.A5INETSessionContext A5Session = null;
             
             // An expired entry is neither refreshed nor removed here.
-            if (!String.IsNullOrEmpty(Identifier) && m_SessionCache.TryGetValue(Identifier, out A5Session))
+            lock (this)
             {
-                if (DateTime.Now < A5Session.Timestamp.AddMinutes(A5Session.Timeout))
+                if (!String.IsNullOrEmpty(Identifier) && m_SessionCache.TryGetValue(Identifier, out A5Session))
                 {
-                    A5Session.UpdateTimestamp();
+                    if (DateTime.Now < A5Session.Timestamp.AddMinutes(A5Session.Timeout))
+                    {
+                        A5Session.UpdateTimestamp();
+                    }
                 }
             }
         }
@@ -285,7 +288,10 @@ namespace A5XbasicAppServer
             {
                 // Expiry is not checked here, so an expired entry that has not been cleaned up yet
                 // still counts as existing.
-                return m_SessionCache.ContainsKey(Identifier.Trim());
+                lock (this)
+                {
+                    return m_SessionCache.ContainsKey(Identifier.Trim());
+                }
             }
         }
         #endregion

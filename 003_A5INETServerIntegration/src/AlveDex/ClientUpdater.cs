@@ -46,8 +46,7 @@ namespace AlveDex
                                           m_DLLAppPath, m_Implementation));
             m_SearchPath.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                                           m_DLLAppPath, m_Implementation));
-
-            m_SearchPath.Add(Path.GetTempPath());
+            // The temp folder is not searched: any local user may write a DLL there.
         }
 
         // Destructor
@@ -209,13 +208,14 @@ namespace AlveDex
                 {
                     Directory.CreateDirectory(DLLPath);
 
-                    // make the directory writable by everyone from the start
+                    // make the directory readable by everyone from the start; only its owner
+                    // and administrators may change the code in it
                     //
                     try 
                     { 
                         DirectorySecurity DirSecurity = Directory.GetAccessControl(DLLPath);
                         SecurityIdentifier id = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                        DirSecurity.AddAccessRule(new FileSystemAccessRule(id, FileSystemRights.FullControl, AccessControlType.Allow));     
+                        DirSecurity.AddAccessRule(new FileSystemAccessRule(id, FileSystemRights.ReadAndExecute, AccessControlType.Allow));     
                         Directory.SetAccessControl(DLLPath, DirSecurity);
                     }
                     catch (Exception) { }
@@ -227,16 +227,15 @@ namespace AlveDex
                 return false;    // just to get out quick on any issues
             }
 
-            // Make sure the file is read/write for any one to use
+            // Make sure the file can be read and loaded by any one; only its owner and
+            // administrators may change it
             //
             try
             {
                 FileSecurity FileSecurity = File.GetAccessControl(sDLLPath);
                 SecurityIdentifier Worldid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                FileSecurity.AddAccessRule(new FileSystemAccessRule(Worldid, FileSystemRights.FullControl, AccessControlType.Allow));
+                FileSecurity.AddAccessRule(new FileSystemAccessRule(Worldid, FileSystemRights.ReadAndExecute, AccessControlType.Allow));
                 FileSecurity.AddAccessRule(new FileSystemAccessRule(Worldid, FileSystemRights.Read, AccessControlType.Allow));
-                FileSecurity.AddAccessRule(new FileSystemAccessRule(Worldid, FileSystemRights.Write, AccessControlType.Allow));
-                FileSecurity.AddAccessRule(new FileSystemAccessRule(Worldid, FileSystemRights.Modify, AccessControlType.Allow));
                 File.SetAccessControl(sDLLPath, FileSecurity);
             }
             catch (Exception) { }

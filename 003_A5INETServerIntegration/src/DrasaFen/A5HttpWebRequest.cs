@@ -11,8 +11,8 @@ namespace DrasaFen
 {
     /// <summary>
     /// Wraps an HttpWebRequest and resolves the URL host to an IPv4 address before any request is
-    /// made. Every property and method below forwards straight to m_HttpWebRequest, which this
-    /// constructor never assigns, so each of them depends on that field being set before use.
+    /// made. Every property and method below forwards straight to m_HttpWebRequest, which the
+    /// constructor creates for the resolved URL; a host that cannot be resolved leaves it unset.
     /// </summary>
     class A5HttpWebRequest : MarshalByRefObject
     {
@@ -67,6 +67,7 @@ namespace DrasaFen
             {
                 m_ResolvedUrl = m_RequestedUrl;
             };
+            m_HttpWebRequest = (HttpWebRequest)WebRequest.Create(m_ResolvedUrl);
         }
 
         void ResolveUrl(string Url)

@@ -347,7 +347,7 @@ namespace DrasaFen
                     {
                         Directory.Delete(m_WorkingFolder, true);
                     }
-                    catch (DirectoryNotFoundException) { }
+                    catch (IOException) { }
                 }
 
                 m_Disposed = true;
@@ -515,6 +515,13 @@ namespace DrasaFen
                                 {
                                     InCache = true;
                                 }
+                                else
+                                {
+                                    // The older item gives way to the one read from the file.
+                                    m_MemoryCache.Remove(CichedItem.Key);
+                                    m_GuidCache.Remove(CichedItem.Guid);
+                                    m_MemoryUsed -= CichedItem.MemorySize;
+                                }
                             }
                             if (!InCache)
                             {
@@ -554,14 +561,17 @@ namespace DrasaFen
             CallResult CallResult = new CallResult(0, null, 0, null, 0, null);
 
             DataCacheItem<ValueType> Item = null;
-            if (m_MemoryCache.ContainsKey(Key))
+            lock (this)
             {
-                Item = m_MemoryCache[Key];
-                CallResult.ReturnDataValue = Item.Guid;
-            }
-            else
-            {
-                CallResult = new CallResult(2099, "Not found", 0, null, 0, null);
+                if (m_MemoryCache.ContainsKey(Key))
+                {
+                    Item = m_MemoryCache[Key];
+                    CallResult.ReturnDataValue = Item.Guid;
+                }
+                else
+                {
+                    CallResult = new CallResult(2099, "Not found", 0, null, 0, null);
+                }
             }
 
             return CallResult;

@@ -187,8 +187,8 @@ namespace DrasaFen
             // create an instance of the type
             object instance = Activator.CreateInstance(type);
 
-            // parameter modifier for the parameter set
-            var parameterModifiers = new ParameterModifier(UserParameters.Length);
+            // parameter modifier for the parameter set; ParameterModifier refuses a count of zero
+            var parameterModifiers = UserParameters.Length > 0 ? new ParameterModifier(UserParameters.Length) : new ParameterModifier();
             // Marking each argument as by-ref lets InvokeMember copy changed values back into
             // UserParameters, which is why the array is passed by ref.
             for (int i = 0; i < UserParameters.Length; i++)
@@ -300,8 +300,8 @@ namespace DrasaFen
             // create an instance of the type
             object instance = Activator.CreateInstance(type);
 
-            // parameter modifier for the parameter set
-            var parameterModifiers = new ParameterModifier(UserParameters.Length);
+            // parameter modifier for the parameter set; ParameterModifier refuses a count of zero
+            var parameterModifiers = UserParameters.Length > 0 ? new ParameterModifier(UserParameters.Length) : new ParameterModifier();
             for (int i = 0; i < UserParameters.Length; i++)
             {
                 parameterModifiers[i] = true;
@@ -417,7 +417,7 @@ namespace DrasaFen
         }
 
         /// <summary>
-        /// Same construction as the C# version, including the "ref Type name" syntax taken from it.
+        /// JScript declares each parameter as "name : Type"; it has no by-reference parameters.
         /// </summary>
         protected string GenerateUserParameters(string[] Names, object[] Parameters)
         {
@@ -428,10 +428,9 @@ namespace DrasaFen
                 {
                     sb.Append(", ");
                 }
-                sb.Append("ref ");
-                sb.Append(Parameters[i].GetType().Name);
-                sb.Append(" ");
                 sb.Append(Names[i]);
+                sb.Append(" : ");
+                sb.Append(Parameters[i].GetType().Name);
             }
             return sb.ToString();  
         }
@@ -442,7 +441,7 @@ namespace DrasaFen
                               "package TestExpression {\r\n" +
                               "public class ExpressionScript\r\n" +
                               "\t{\r\n" +
-                              "\tpublic double Eval(" + GenerateUserParameters(Names, Parameters) + ")\r\n" +
+                              "\tpublic function Eval(" + GenerateUserParameters(Names, Parameters) + ") : double\r\n" +
                               "\t\t{\r\n" +
                               "\t\treturn " + Expression + "; \r\n" +
                               "\t\t}\r\n" +
@@ -458,7 +457,7 @@ namespace DrasaFen
                               "package TestExpression {\r\n" +
                               "public class ExpressionScript\r\n" +
                               "\t{\r\n" +
-                              "\tpublic void Execute(" + GenerateUserParameters(Names, Parameters) + ")\r\n" +
+                              "\tpublic function Execute(" + GenerateUserParameters(Names, Parameters) + ") : void\r\n" +
                               "\t\t{" +
                               Expression + 
                               "\r\n" +

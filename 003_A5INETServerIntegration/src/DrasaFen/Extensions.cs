@@ -17,7 +17,7 @@ namespace DrasaFen
 
 		 public static void EscapeLiterals(this StringBuilder s)
 		 {
-			 s.Replace("\"", @"\");
+			 s.Replace("\"", "\\\"");
 			 s.Replace("\r\n", @"\r\" + "\n");
 		 }
 
@@ -44,7 +44,7 @@ namespace DrasaFen
 
 		 public static string EscapeLiterals(this string s)
 		 {
-			 s = s.Replace("\"", @"\");
+			 s = s.Replace("\"", "\\\"");
 			 s = s.Replace("\r\n", @"\r\" + "\n");
 
 			 return s;

@@ -238,13 +238,14 @@ namespace DrasaFen {
         }
 
         /// <summary>
-        /// Only UUID, logical and date values produce text. Every other type gives "".
+        /// Only UUID, numeric, logical, date and time values produce text. Every other type gives "".
         /// </summary>
         public static string CharacterFromObject(object Target) {
             Alpha5Type type = BelraRioType(Target);
             string result = "";
             switch (type) {
                 case Alpha5Type.DATA_TYPE_UUID:
+                case Alpha5Type.DATA_TYPE_NUMERIC:
                     result = Target.ToString();
                     break;
 
@@ -252,6 +253,8 @@ namespace DrasaFen {
                     result = ((bool)Target) ? "True" : "False";
                     break;
 
+                // A DateTime reads as TIME.
+                case Alpha5Type.DATA_TYPE_TIME:
                 case Alpha5Type.DATA_TYPE_DATE:
                     result = Target.ToString().Replace("{", "").Replace("}", "");
                     break;
@@ -261,8 +264,8 @@ namespace DrasaFen {
         }
 
         /// <summary>
-        /// Parses a date in the order set by Environment.DateFormat. It throws only when ThrowError
-        /// is set; otherwise it falls back to DateTime.Parse.
+        /// Parses a date in the order set by Environment.DateFormat. It throws when ThrowError is
+        /// set; otherwise it falls back to DateTime.Parse, which throws for text it cannot read.
         /// </summary>
         public static DateTime CharacterToDate(string Target, bool ThrowError = false) {
             int year = 0;
@@ -315,9 +318,7 @@ namespace DrasaFen {
                         year = int.Parse(parts[1]);
                         day = 1;
                     } else {
-                        if (ThrowError) {
-                            throw new Exception("Invalid date format '" + Target + "'");
-                        }
+                        throw new Exception("Invalid date format '" + Target + "'");
                     }
                 }
                 if (month < 1 || month > 12) {
@@ -425,7 +426,7 @@ namespace DrasaFen {
             Target = Unquote(Target.ToString().Trim().ToUpper()).Trim();
             // True for ".T.", "ON" or any text starting with Y, T or 1 after upper-casing and
             // unquoting. Everything else is false.
-            return (Target == ".T." || Target == "ON" || Target[0] == 'Y' || Target[0] == 'T' || Target[0] == '1');
+            return (Target == ".T." || Target == "ON" || (Target.Length > 0 && (Target[0] == 'Y' || Target[0] == 'T' || Target[0] == '1')));
         }
 
         public static TimeSpan CharacterToTime(string Target, bool ThrowError = false) {
@@ -435,7 +436,8 @@ namespace DrasaFen {
                 if (!Regex.IsMatch(Target, @"^\d{1,2}(:\d{1,2}){0,2}([\s\.]\d{1,4})?$")) {
                     throw new Exception("Invalid time expression");
                 }
-                return TimeSpan.Parse(Target);
+                // TimeSpan reads a lone number as days, so an hour alone is given its minutes.
+                return TimeSpan.Parse(Target.Contains(":") ? Target : Target + ":00");
             } catch (Exception) {
                 if (ThrowError) {
                     throw;
@@ -550,7 +552,7 @@ namespace DrasaFen {
 
                     case Alpha5Type.DATA_TYPE_LOGICAL:
                         if (ct == Alpha5Type.DATA_TYPE_NUMERIC) {
-                            int val = (int)Target;
+                            double val = Convert.ToDouble(Target);
                             result = val != 0 ? true : false;
 
                         } else if (ct == Alpha5Type.DATA_TYPE_CHARACTER) {
@@ -1169,9 +1171,10 @@ namespace DrasaFen {
             string[] searches = new string[num];
             string[] replaces = new string[num];
             int[] found = new int[num];
-            for (i = 0; i < num; ++i) {
+            for (i = 0; i - dels < num; ++i) {
                 // Empty search words are dropped and later entries are shifted down by dels, so
-                // searches, replaces and found stay aligned and num counts only the kept entries.
+                // searches, replaces and found stay aligned and num counts only the kept entries;
+                // i still runs over every word.
                 int j = i - dels;
                 searches[j] = Word(Search, i + 1, Delimiter);
                 if (searches[j].Length < 1) {
@@ -1523,7 +1526,7 @@ namespace DrasaFen {
                     else {
                         end = tmp - 1;
                     }
-                    if (CharacterIndex - 1 < end) {
+                    if (CharacterIndex - 1 <= end) {
                         return slot;
                     }
                     pos = end + Separator.Length + 1;
@@ -1736,7 +1739,7 @@ namespace DrasaFen {
         }
 
         public static double Val(string Target) {
-            Regex regexValue = new Regex("(([0-9]{0,19})([\\.][0-9]{1,15})?)");
+            Regex regexValue = new Regex("(([-+]?[0-9]{0,19})([\\.][0-9]{1,15})?)");
             Match matchValue = regexValue.Match(Target.Trim());
             if (matchValue.Captures.Count > 0) {
                 Target = matchValue.Captures[0].Value;

@@ -121,7 +121,7 @@ namespace WindowsServices
                 CurrentDir = Path.GetDirectoryName(a.Location);
 
                 // GetStartInfo
-                ProcessStartInfo psi = new ProcessStartInfo("A5InstallMySQLConnector.exe", "/noui");
+                ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(CurrentDir, "A5InstallMySQLConnector.exe"), "/noui");
                 psi.ErrorDialog = false;
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
@@ -134,15 +134,15 @@ namespace WindowsServices
 
                 // Start
                 p = Process.Start(psi);
-                // Standard output is read to the end before waiting, so a child that fills the
-                // output pipe cannot block while this thread waits for it.
-                string output = p.StandardOutput.ReadToEnd();
+                // Standard output is read to the end while waiting, so a child that fills the
+                // output pipe cannot block, and a child that never ends still meets the timeout.
+                System.Threading.Tasks.Task<string> output = p.StandardOutput.ReadToEndAsync();
                 // The installer gets 60000 ms, one minute, before it is killed and the call fails.
                 if (p.WaitForExit(60000))
                 {
                     // If nonzero exit code, then throw an exception with the output
                     if (p.ExitCode != 0)
-                        throw new Exception(output);
+                        throw new Exception(output.Result);
 
                     // Try to RESET basic connection types, however if it errors out 
                     // then we need connection to work without restarting
@@ -368,7 +368,7 @@ namespace WindowsServices
     /// CleanAppDomain used to access assemblies
     /// </summary>
     [Serializable]
-    internal class CleanAppDomain
+    internal class CleanAppDomain : MarshalByRefObject
     {
         /// <summary>
         /// Alphabetize by type Name.

@@ -215,16 +215,14 @@ namespace WindowsServices.ActiveDirectory
 
         /// <summary>
         /// Emits the reflected public property values joined by tabs, in the order GetProperties
-        /// returns them. Null properties are skipped without leaving a slot, so a value's column
-        /// position shifts with how many earlier properties were null.
+        /// returns them, each in its own column; a null property leaves its column empty.
         /// </summary>
         public override string ToString()
         {
             Type t = this.GetType();
             PropertyInfo[] infos = t.GetProperties();
 
-            // Sized for all properties; the unfilled slots left by nulls come at the end, and
-            // string.Join writes them out as trailing tabs.
+            // One slot for each property; string.Join writes a null slot as an empty column.
             string[] values = new string[infos.Length];
 
             int index = 0;
@@ -234,15 +232,11 @@ namespace WindowsServices.ActiveDirectory
 
                 if (value != null)
                 {
-                    values[index] = value.ToString();
-
-                    // quote meaningfull whitespaces
-                    if (string.Compare(info.Name, "name", true) == 0 || string.Compare(info.Name, "samAccountName", true) == 0)
-                    {
-                        values[index] = EncodeMeaningfullWhitespace(values[index]);
-                    }
-                    index++;
+                    // quote meaningfull whitespaces, in every value, so that a tab or a line
+                    // break in one (such as the roles' line breaks) stays inside its column
+                    values[index] = EncodeMeaningfullWhitespace(value.ToString());
                 }
+                index++;
             }
 
             return string.Join("\t", values);
@@ -332,13 +326,12 @@ namespace WindowsServices.ActiveDirectory
         /// which are joined as "corp.local".
         /// </summary>
         static Regex domainparts = new Regex(@"DC=(?<dc>[^,]+)");
-        static Dictionary<string, string> domainDns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        static System.Collections.Concurrent.ConcurrentDictionary<string, string> domainDns = new System.Collections.Concurrent.ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private static string GetDnsFromLdapPath(string ldapPath)
         {
             string ret = "";
-            // The first read happens without the lock; Dictionary is not safe for reading while
-            // another thread writes to it, so this path relies on the check repeated under the
-            // lock.
+            // The first read happens without the lock, which the concurrent dictionary allows while
+            // another thread writes to it; the check is repeated under the lock.
             if (domainDns.TryGetValue(ldapPath, out ret))
             {
                 return ret;
@@ -368,7 +361,7 @@ namespace WindowsServices.ActiveDirectory
 
                     // A null ldapPath reaches this point only if the TryGetValue calls above did
                     // not throw; any exception from here is swallowed and "" is returned uncached.
-                    domainDns.Add(ldapPath, ret);
+                    domainDns.TryAdd(ldapPath, ret);
                 }
                 catch (Exception)
                 { }

@@ -169,7 +169,7 @@ namespace WindowsServices.ActiveDirectory
         /// Shared by all instances and both lookup directions, and case-insensitive. Entries are
         /// never removed, so a renamed domain keeps its old mapping for the life of the process.
         /// </summary>
-        private static Dictionary<string, string> NetBiosAndDomainNameCache = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, string> NetBiosAndDomainNameCache = new System.Collections.Concurrent.ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         #endregion
 
@@ -204,8 +204,8 @@ namespace WindowsServices.ActiveDirectory
         }
 
         /// <summary>
-        /// Maps OU name to distinguished name. Names are not unique across a subtree, so a second
-        /// OU with the same name makes Add throw.
+        /// Maps OU name to distinguished name. Names are not unique across a subtree, so of OUs
+        /// with the same name the last one found is kept.
         /// </summary>
         private IDictionary<string, string> GetOuDictionary()
         {
@@ -244,7 +244,7 @@ namespace WindowsServices.ActiveDirectory
                         foreach (SearchResult searchResult in searchResults)
                         {
                             // Return desired property values
-                            OuDictionary.Add(searchResult.Properties["name"][0].ToString(), searchResult.Properties["distinguishedname"][0].ToString());
+                            OuDictionary[searchResult.Properties["name"][0].ToString()] = searchResult.Properties["distinguishedname"][0].ToString();
                         }
                     }
                 }
@@ -706,8 +706,9 @@ namespace WindowsServices.ActiveDirectory
         {
             // try to get the name from our cache first
             string cachedname = "";
-            // The unlocked read avoids the lock on cache hits. The entry is checked again under
-            // the lock, because another thread may have added it in between.
+            // The unlocked read avoids the lock on cache hits, which the concurrent dictionary
+            // allows during a write. The entry is checked again under the lock, because another
+            // thread may have added it in between.
             if (NetBiosAndDomainNameCache.TryGetValue(name, out cachedname))
             {
                 return cachedname;
@@ -734,7 +735,7 @@ namespace WindowsServices.ActiveDirectory
                         DomainControllerInfo myadinfo = (DomainControllerInfo)Marshal.PtrToStructure
                             (buffer, typeof(DomainControllerInfo));
 
-                        NetBiosAndDomainNameCache.Add(name, myadinfo.DomainName);
+                        NetBiosAndDomainNameCache.TryAdd(name, myadinfo.DomainName);
                         return myadinfo.DomainName;
                     }
                     // Failures are not cached, so every later call retries the locator. The code

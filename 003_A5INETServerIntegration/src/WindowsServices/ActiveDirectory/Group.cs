@@ -133,7 +133,8 @@ namespace WindowsServices.ActiveDirectory
                 Type cur = GetType();
                 System.Reflection.PropertyInfo[] properties = cur.GetProperties();
                 // data has one slot per property, but only non-null values advance i, so the null
-                // slots left at the end still appear as empty tab-separated fields.
+                // slots left at the end still appear as empty tab-separated fields. The string
+                // constructor drops empty fields, so a null shifts the later values.
                 data = new string[properties.Length];
 
                 foreach (System.Reflection.PropertyInfo Pi in properties)
@@ -146,8 +147,13 @@ namespace WindowsServices.ActiveDirectory
                     {
                         data[i] = PropertyData.ToString();
 
+                        // The users follow the group's fields after a double tab, one
+                        // "name|samAccountName" each, as the string constructor reads them.
+                        if (PropertyData is User[])
+                            data[i] = "\t" + String.Join("\t", Array.ConvertAll((User[])PropertyData, u => User.EncodeMeaningfullWhitespace(u.Name) + "|" + User.EncodeMeaningfullWhitespace(u.SamAccountName)));
+
                         // Fully encode some parameters
-                        if (String.Compare(Pi.Name, "Name", true) == 0 || String.Compare(Pi.Name, "samAccountName", true) == 0)
+                        if (String.Compare(Pi.Name, "Name", true) == 0 || String.Compare(Pi.Name, "SameAccountName", true) == 0)
                         {
                             // Name and SamAccountName are encoded so that whitespace in them
                             // survives the tab-separated format.
@@ -201,27 +207,27 @@ namespace WindowsServices.ActiveDirectory
                 {
                     // Populate the group
                     String[] paramList = groupUsers[0].Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    // A single field is taken as just the name; more fields are assigned to
-                    // properties in the order GetProperties returns them.
+                    // A single field is taken as just the name; more fields are assigned to the
+                    // fields behind the read-only properties, which are declared in the same order.
                     if (paramList != null && paramList.Length > 1)
                     {
                         Type cur = this.GetType();
-                        System.Reflection.PropertyInfo[] properties = cur.GetProperties();
+                        System.Reflection.FieldInfo[] properties = cur.GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                         int i = 0;
 
-                        foreach (System.Reflection.PropertyInfo Pi in properties)
+                        foreach (System.Reflection.FieldInfo Pi in properties)
                         {
                             // Every property is read by position, so the field count and property
-                            // order must match what ToString("V") wrote.
+                            // order must match what ToString("V") wrote. The text ends before the
+                            // users, which come after the double tab.
+                            if (i >= paramList.Length || Pi.FieldType != typeof(string)) break;
                             string Input = paramList[i++];
 
                             // Fully encode some parameters
                             if (String.Compare(Pi.Name, "Name", true) == 0 || String.Compare(Pi.Name, "samAccountName", true) == 0)
                                 Input = User.DecodeMeaningfullWhitespace(Input);
 
-                            // The properties here have only getters, so SetValue throws when more
-                            // than one field is given.
-                            Pi.SetValue(this, Input, null);
+                            Pi.SetValue(this, Input);
                         }
                     }
                     else
