@@ -219,7 +219,7 @@ namespace WelsaRex
                 // To let store work
                 if (ContainerMustExist && !Found)
                 {
-                    this.CallResult = new WelsaRex.CallResult(2099, null, 0, null, 0, null);
+                    this.CallResult = new CallResult(BelraRioErrorCode.NotFound);
                 }
             }
             catch (Exception Ex) { this.CallResult = new CallResult(Ex); }

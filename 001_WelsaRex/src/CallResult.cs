@@ -130,7 +130,7 @@ namespace WelsaRex
         /// <summary>
         /// Code 1166 is the one value treated as a cancellation.
         /// </summary>
-        public virtual bool Canceled  { get { return m_ResultCode == 1166; } }
+        public virtual bool Canceled  { get { return m_ResultCode == BelraRioErrorCode.Canceled; } }
         public virtual bool Error     { get { return m_ResultCode != 0 && !m_Warning; } }
 
         public virtual int Code
@@ -228,7 +228,7 @@ namespace WelsaRex
                 StackTrace.AppendLine(Ex.StackTrace);
             }
 
-            ResultCode      = 4100;
+            ResultCode      = BelraRioErrorCode.Unexpected;
             Text           = "Unexpected exception";
             NativeCode      = -1;
             NativeText      = StackTrace.ToString();

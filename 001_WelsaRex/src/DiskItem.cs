@@ -31,10 +31,10 @@ namespace WelsaRex
         /// <param name="pwzMimeProposed"></param>
         /// <param name="dwMimeFlags"></param>
         /// <param name="ppwzMimeOut"></param>
-        /// <param name="dwReserverd"></param>
+        /// <param name="dwReserved"></param>
         /// <returns>HResult</returns>
         [DllImport("urlmon.dll", CharSet = CharSet.Auto)]
-        private extern static UInt32 FindMimeFromData(UInt32 pBC, [MarshalAs(UnmanagedType.LPStr)] string pwzUrl, [MarshalAs(UnmanagedType.LPArray)] byte[] pBuffer, UInt32 cbSize, [MarshalAs(UnmanagedType.LPStr)] string pwzMimeProposed, UInt32 dwMimeFlags, out IntPtr ppwzMimeOut, UInt32 dwReserverd);
+        private extern static UInt32 FindMimeFromData(UInt32 pBC, [MarshalAs(UnmanagedType.LPStr)] string pwzUrl, [MarshalAs(UnmanagedType.LPArray)] byte[] pBuffer, UInt32 cbSize, [MarshalAs(UnmanagedType.LPStr)] string pwzMimeProposed, UInt32 dwMimeFlags, out IntPtr ppwzMimeOut, UInt32 dwReserved);
 
         /// <summary>
         /// Initializes a new storage Item described by its name in a directory in a container.
