@@ -28,18 +28,15 @@ namespace WelsaRex
             set { encryptcheckBox.Checked = value; SetEncryptedOptions(); }
         }
 
-        public String DefaultAmazonRegion { get { var region = RegionEndpoint.USEast1.SystemName; return region; } }
+        public String DefaultAmazonRegion { get { return RegionEndpoint.USEast1.SystemName; } }
 
         protected void LoadAmazonS3RegionsIntoComboBox(ComboBox Control)
         {
             Control.DisplayMember = "DisplayName";
             Control.ValueMember = "SystemName";
 
-            var regions = RegionEndpoint.EnumerableAllRegions;
-            foreach (var region in regions)
+            foreach (var region in RegionEndpoint.EnumerableAllRegions)
             {
-                var displayName = region.DisplayName;
-                var systemName = region.SystemName;
                 Control.Items.Add(region);
             }
 
