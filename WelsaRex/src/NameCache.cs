@@ -93,11 +93,11 @@ namespace WelsaRex
             ClearErrors();
 
             // A TAB delimits name and value, a CRLF separates pairs
-            String[] Delimiters1 = { "\r\n"};  
-            String[] Delimiters2 = { "\t"};
+            String[] LineDelimiters = { "\r\n"};  
+            String[] FieldDelimiters = { "\t"};
             // Empty lines are removed, so blank lines do not count toward LineNumber in error
             // messages; a null Values throws.
-            string[] AllItems = Values.Split(Delimiters1, StringSplitOptions.RemoveEmptyEntries);
+            string[] AllItems = Values.Split(LineDelimiters, StringSplitOptions.RemoveEmptyEntries);
             int LineNumber = 0;
             foreach (string NewItem in AllItems)
             {
@@ -105,7 +105,7 @@ namespace WelsaRex
                 LineNumber += 1;
                 // Empty parts are removed, so a line with an empty name or value, or a second tab,
                 // fails the two-part check.
-                string[] TwoParts = NewItem.Split(Delimiters2, StringSplitOptions.RemoveEmptyEntries);
+                string[] TwoParts = NewItem.Split(FieldDelimiters, StringSplitOptions.RemoveEmptyEntries);
                 if (TwoParts.Length != 2)
                 {
                     // Only the last error is kept, since each failing line replaces CallResult.
