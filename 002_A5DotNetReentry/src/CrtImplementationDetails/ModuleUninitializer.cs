@@ -8,7 +8,7 @@ using System.Threading;
 
 #pragma warning disable 0169
 
-namespace b;
+namespace CrtImplementationDetails;
 
 internal class ModuleUninitializer : Stack
 {

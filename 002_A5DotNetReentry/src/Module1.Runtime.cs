@@ -25,7 +25,7 @@ using System.Web.Services;
 using System.Windows.Forms;
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.SqlServer.Server;
-using b;
+using CrtImplementationDetails;
 
 internal partial class Module1
 {
