@@ -46,7 +46,7 @@ internal partial class Module1
 	/// </summary>
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe NativeRefOne* AllocateNullHandleSlot(NativeRefOne* e)
+	internal static unsafe ParameterHandle* AllocateNullHandleSlot(ParameterHandle* e)
 	{
 		*((int*)e) = ((IntPtr)GCHandle.Alloc(null)).ToInt32();
 		return e;
@@ -81,14 +81,14 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static unsafe NativeRefTwo* AllocateObjectHandle(NativeRefTwo* e)
+	internal static unsafe EnumeratorHandle* AllocateObjectHandle(EnumeratorHandle* e)
 	{
 		*((int*)e) = ((IntPtr)GCHandle.Alloc(null)).ToInt32();
 		return e;
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe IEnumerator GetEnumeratorFromHandle(NativeRefTwo* e)
+	internal static unsafe IEnumerator GetEnumeratorFromHandle(EnumeratorHandle* e)
 	{
 		// The slot holds the handle as a 32-bit int, so this only round-trips in a 32-bit process.
 		IntPtr value = new IntPtr(*((int*)e));
@@ -99,7 +99,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe IEnumerator ReadEnumeratorHandle(NativeRefTwo* e)
+	internal static unsafe IEnumerator ReadEnumeratorHandle(EnumeratorHandle* e)
 	{
 		IntPtr value = new IntPtr(*((int*)e));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -109,7 +109,7 @@ internal partial class Module1
 	/// <summary>
 	/// Builds the call site lazily: the int at offset 24 stays zero until the first call fills it.
 	/// </summary>
-	internal static unsafe CallSiteHandle* GetOrInitCallSiteA(CA5DotNetPropertyCallSites* e)
+	internal static unsafe CallSiteHandle* GetOrInitCallSite(CA5DotNetPropertyCallSites* e)
 	{
 		if (*((int*)e + 6) == 0)
 		{
@@ -120,9 +120,9 @@ internal partial class Module1
 		return (CallSiteHandle*)(*(int*)((byte*)e + 24));
 	}
 
-	internal static unsafe BinderHandle* GetOrInitCallSiteB(CA5DotNetPropertyCallSites* e)
+	internal static unsafe BinderHandle* GetOrInitBinder(CA5DotNetPropertyCallSites* e)
 	{
-		// Same lazy pattern as GetOrInitCallSiteA, but for the slot at offset 28.
+		// Same lazy pattern as GetOrInitCallSite, but for the slot at offset 28.
 		if (*((int*)e + 7) == 0)
 		{
 			hch(e);
@@ -285,14 +285,14 @@ internal partial class Module1
 		return e;
 	}
 
-	internal static unsafe NativeRefThree* AllocateStringHandle(NativeRefThree* e, string t)
+	internal static unsafe StringHandle* AllocateStringHandle(StringHandle* e, string t)
 	{
 		*((int*)e) = ((IntPtr)GCHandle.Alloc(t)).ToInt32();
 		return e;
 	}
 
 	[SpecialName]
-	internal static unsafe NativeRefThree* CopyStringHandle(NativeRefThree* e, NativeRefThree* r)
+	internal static unsafe StringHandle* CopyStringHandle(StringHandle* e, StringHandle* r)
 	{
 		IntPtr value = new IntPtr(*((int*)r));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -302,7 +302,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeStringHandle(NativeRefThree* e)
+	internal static unsafe void FreeStringHandle(StringHandle* e)
 	{
 		IntPtr value = new IntPtr(*((int*)e));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -312,7 +312,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe NativeRefThree* SetStringHandleTarget(NativeRefThree* e, string t)
+	internal static unsafe StringHandle* SetStringHandleTarget(StringHandle* e, string t)
 	{
 		IntPtr value = new IntPtr(*((int*)e));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -321,7 +321,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe string GetStringHandleTarget(NativeRefThree* e)
+	internal static unsafe string GetStringHandleTarget(StringHandle* e)
 	{
 		IntPtr value = new IntPtr(*((int*)e));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -445,14 +445,14 @@ internal partial class Module1
 		return 0u;
 	}
 
-	internal static unsafe NativeRefFour* AllocateStreamHandle(NativeRefFour* e, Stream t)
+	internal static unsafe StreamHandle* AllocateStreamHandle(StreamHandle* e, Stream t)
 	{
 		*((int*)e) = ((IntPtr)GCHandle.Alloc(t)).ToInt32();
 		return e;
 	}
 
 	[SpecialName]
-	internal static unsafe NativeRefFour* CopyStreamHandle(NativeRefFour* e, NativeRefFour* r)
+	internal static unsafe StreamHandle* CopyStreamHandle(StreamHandle* e, StreamHandle* r)
 	{
 		IntPtr value = new IntPtr(*((int*)r));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -462,7 +462,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeStreamHandle(NativeRefFour* e)
+	internal static unsafe void FreeStreamHandle(StreamHandle* e)
 	{
 		IntPtr value = new IntPtr(*((int*)e));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -471,7 +471,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe Stream GetStreamFromHandle(NativeRefFour* e)
+	internal static unsafe Stream GetStreamFromHandle(StreamHandle* e)
 	{
 		IntPtr value = new IntPtr(*((int*)e));
 		GCHandle gCHandle = (GCHandle)(System.IntPtr)value;
@@ -579,7 +579,7 @@ internal partial class Module1
 	internal static unsafe void ReportDefaultAppDomainFailure(LanguageSupport* e)
 	{
 		// Stores the error text in the handle first, so that a failure in hhh() can report it.
-		SetStringHandleTarget((NativeRefThree*)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetStringHandleTarget((StringHandle*)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		hhh();
 	}
 
@@ -588,7 +588,7 @@ internal partial class Module1
 	internal static unsafe void ReportUnloadRegistrationFailure(LanguageSupport* e)
 	{
 		// Sets the message before registering, so a failure during registration reports this text.
-		SetStringHandleTarget((NativeRefThree*)e, "The C++ module failed to load during registration for the unload events.\n");
+		SetStringHandleTarget((StringHandle*)e, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUninitializeHandler(OnModuleUnload);
 	}
 
@@ -663,14 +663,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe LanguageSupport* AllocateLanguageSupportHandle(LanguageSupport* e)
 	{
-		AllocateEmptyStringHandle((NativeRefThree*)e);
+		AllocateEmptyStringHandle((StringHandle*)e);
 		return e;
 	}
 
 	[SecurityCritical]
 	internal static unsafe void FreeLanguageSupportHandle(LanguageSupport* e)
 	{
-		FreeStringHandle((NativeRefThree*)e);
+		FreeStringHandle((StringHandle*)e);
 	}
 
 	[DebuggerStepThrough]
@@ -682,7 +682,7 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetStringHandleTarget((NativeRefThree*)e, "The C++ module failed to load.\n");
+			SetStringHandleTarget((StringHandle*)e, "The C++ module failed to load.\n");
 			// The increment is placed in a finally block of a constrained region so it cannot be
 			// interrupted half done. The flag then tells the catch blocks whether gpw needs
 			// rolling back.
@@ -705,7 +705,7 @@ internal partial class Module1
 			}
 			// The message comes from the handle, which later stages may overwrite with a more
 			// specific cause.
-			ThrowModuleLoadExceptionWithInner(GetStringHandleTarget((NativeRefThree*)e), innerException);
+			ThrowModuleLoadExceptionWithInner(GetStringHandleTarget((StringHandle*)e), innerException);
 		}
 		catch
 		{
@@ -713,13 +713,13 @@ internal partial class Module1
 			{
 				HandleUnloadFailure(e, null);
 			}
-			ThrowModuleLoadExceptionWithInner(GetStringHandleTarget((NativeRefThree*)e), (Exception)null);
+			ThrowModuleLoadExceptionWithInner(GetStringHandleTarget((StringHandle*)e), (Exception)null);
 		}
 	}
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal static unsafe NativeRefThree* AllocateEmptyStringHandle(NativeRefThree* e)
+	internal static unsafe StringHandle* AllocateEmptyStringHandle(StringHandle* e)
 	{
 		*((int*)e) = ((IntPtr)GCHandle.Alloc(null)).ToInt32();
 		return e;

@@ -889,14 +889,14 @@ internal partial class Module1
 		return (PropertyInfo)gCHandle.Target;
 	}
 
-	internal unsafe static NativeRefOne* AllocParameterHandle(NativeRefOne* ptr, ParameterInfo type)
+	internal unsafe static ParameterHandle* AllocParameterHandle(ParameterHandle* ptr, ParameterInfo type)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc((object)type);
 		*(int*)ptr = (int)intPtr.ToPointer();
 		return ptr;
 	}
 
-	internal unsafe static NativeRefOne* CloneParameterHandle(NativeRefOne* ptr, NativeRefOne* other)
+	internal unsafe static ParameterHandle* CloneParameterHandle(ParameterHandle* ptr, ParameterHandle* other)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)other);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -907,7 +907,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeParameterHandle(NativeRefOne* handle)
+	internal unsafe static void FreeParameterHandle(ParameterHandle* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -916,7 +916,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static ParameterInfo GetParameterFromHandle(NativeRefOne* handle)
+	internal unsafe static ParameterInfo GetParameterFromHandle(ParameterHandle* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -924,7 +924,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static ParameterInfo ReadParameterHandle(NativeRefOne* handle)
+	internal unsafe static ParameterInfo ReadParameterHandle(ParameterHandle* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1010,14 +1010,14 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal unsafe static NativeRefTwo* AllocEnumeratorHandle(NativeRefTwo* ptr, IEnumerator type)
+	internal unsafe static EnumeratorHandle* AllocEnumeratorHandle(EnumeratorHandle* ptr, IEnumerator type)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc((object)type);
 		*(int*)ptr = (int)intPtr.ToPointer();
 		return ptr;
 	}
 
-	internal unsafe static NativeRefTwo* CloneEnumeratorHandle(NativeRefTwo* ptr, NativeRefTwo* other)
+	internal unsafe static EnumeratorHandle* CloneEnumeratorHandle(EnumeratorHandle* ptr, EnumeratorHandle* other)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)other);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1028,7 +1028,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeEnumeratorHandle(NativeRefTwo* handle)
+	internal unsafe static void FreeEnumeratorHandle(EnumeratorHandle* handle)
 	{
 		IntPtr intPtr = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -1050,9 +1050,9 @@ internal partial class Module1
 		return (TypeHandle*)*(int*)((byte*)pThis + 75);
 	}
 
-	internal unsafe static NativeRefOne* GetMethodParameterInfo(CA5TypeMethodParameterDotNet* pThis)
+	internal unsafe static ParameterHandle* GetMethodParameterInfo(CA5TypeMethodParameterDotNet* pThis)
 	{
-		return (NativeRefOne*)*(int*)((byte*)pThis + 79);
+		return (ParameterHandle*)*(int*)((byte*)pThis + 79);
 	}
 
 	/// <summary>

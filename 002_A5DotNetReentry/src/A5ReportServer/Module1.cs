@@ -354,32 +354,32 @@ namespace A5ReportServer
 }
 [NativeCppClass]
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct NativeRefOne
+internal struct ParameterHandle
 {
 	[SpecialName]
-	public unsafe static void Assign(NativeRefOne* A_0, NativeRefOne* A_1)
+	public unsafe static void Assign(ParameterHandle* A_0, ParameterHandle* A_1)
 	{
 		Module1.CloneParameterHandle(A_0, A_1);
 	}
 
 	[SpecialName]
-	public unsafe static void Release(NativeRefOne* A_0)
+	public unsafe static void Release(ParameterHandle* A_0)
 	{
 		Module1.FreeParameterHandle(A_0);
 	}
 }
 [NativeCppClass]
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct NativeRefTwo
+internal struct EnumeratorHandle
 {
 	[SpecialName]
-	public unsafe static void Assign(NativeRefTwo* A_0, NativeRefTwo* A_1)
+	public unsafe static void Assign(EnumeratorHandle* A_0, EnumeratorHandle* A_1)
 	{
 		Module1.CloneEnumeratorHandle(A_0, A_1);
 	}
 
 	[SpecialName]
-	public unsafe static void Release(NativeRefTwo* A_0)
+	public unsafe static void Release(EnumeratorHandle* A_0)
 	{
 		Module1.FreeEnumeratorHandle(A_0);
 	}
@@ -418,16 +418,16 @@ internal struct NativeValueTwo
 }
 [NativeCppClass]
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct NativeRefThree
+internal struct StringHandle
 {
 	[SpecialName]
-	public unsafe static void Assign(NativeRefThree* A_0, NativeRefThree* A_1)
+	public unsafe static void Assign(StringHandle* A_0, StringHandle* A_1)
 	{
 		Module1.CopyStringHandle(A_0, A_1);
 	}
 
 	[SpecialName]
-	public unsafe static void Release(NativeRefThree* A_0)
+	public unsafe static void Release(StringHandle* A_0)
 	{
 		Module1.FreeStringHandle(A_0);
 	}
@@ -450,16 +450,16 @@ internal struct NativeValueThree
 }
 [NativeCppClass]
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct NativeRefFour
+internal struct StreamHandle
 {
 	[SpecialName]
-	public unsafe static void Assign(NativeRefFour* A_0, NativeRefFour* A_1)
+	public unsafe static void Assign(StreamHandle* A_0, StreamHandle* A_1)
 	{
 		Module1.CopyStreamHandle(A_0, A_1);
 	}
 
 	[SpecialName]
-	public unsafe static void Release(NativeRefFour* A_0)
+	public unsafe static void Release(StreamHandle* A_0)
 	{
 		Module1.FreeStreamHandle(A_0);
 	}
