@@ -1,24 +1,7 @@
 using System;
-using System.Data.SqlClient;
-using System.Data.SqlTypes;
-using System.Net.Security;
-using System.Runtime.CompilerServices;
-using System.Runtime.ConstrainedExecution;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting;
-using System.Security;
-using System.Security.AccessControl;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Permissions;
-using System.Security.Principal;
-using System.ServiceModel;
-using System.ServiceModel.Configuration;
-using System.Web;
-using System.Web.Services;
-using System.Windows.Forms;
-using Microsoft.CSharp.RuntimeBinder;
-using Microsoft.SqlServer.Server;
+
 namespace A5DotNetReentry
 {
 	/// <summary>
@@ -68,9 +51,9 @@ namespace A5DotNetReentry
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool Disposing)
 		{
-			if (A_0)
+			if (Disposing)
 			{
 				ReleaseLock();
 			}
