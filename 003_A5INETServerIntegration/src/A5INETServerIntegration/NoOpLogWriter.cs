@@ -34,7 +34,7 @@ namespace A5INETServerIntegration
 
         internal CallResult Close()
         {
-            return new CallResult(0, (string)null, 0, (string)null, 0, (object)null);
+            return new CallResult();
         }
     }
 }

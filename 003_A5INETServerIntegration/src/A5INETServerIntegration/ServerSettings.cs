@@ -89,7 +89,7 @@ namespace A5INETServerIntegration
 		/// <summary>
 		/// The limit is counted in bytes of the URL, giving 8192 bytes here.
 		/// </summary>
-		protected int m_MaximuUriLength = 8192;
+		protected int m_MaximumUriLength = 8192;
 		/// <summary>
 		/// -1 is the initial value for MaxSessions here and the default of the optional constructor
 		/// parameter. It is kept unless a constructor supplies another number.
@@ -498,7 +498,7 @@ namespace A5INETServerIntegration
 				LogrotationRotateBySize, LogrotationRotateDaily, LogrotationSizeLimit );
 			m_MaximumDownloadMB = MaximumDownloadMB;
 			m_MaximumUploadMB = MaximumUploadMB;
-			m_MaximuUriLength = MaximumUriLength;
+			m_MaximumUriLength = MaximumUriLength;
 			m_MIMEFile = MIMETypesFile;
 			m_PromptOnStart = PromptOnStart;
 			m_PromptOnStop = PromptOnStop;

@@ -457,7 +457,7 @@ namespace A5INETServerIntegration
                 get
                 {
 
-                    return m_MaximuUriLength;
+                    return m_MaximumUriLength;
                 }
             }
 

@@ -73,7 +73,7 @@ namespace A5INETServerIntegration
 				}catch {}
 				try {m_MaximumDownloadMB = (int)settings.MaximumDownloadMB;} catch {}
 				try {m_MaximumUploadMB = (int)settings.MaximumUploadMB;} catch {}
-				try {m_MaximuUriLength = (int)settings.MaximumUriLength;} catch {}
+				try {m_MaximumUriLength = (int)settings.MaximumUriLength;} catch {}
 				try {m_MIMEFile = settings.MIMETypesFile;} catch {}
 				try {m_PromptOnStart = settings.Prompt_On_Start;} catch {}
 				try {m_PromptOnStop = settings.Prompt_On_Stop;} catch {}

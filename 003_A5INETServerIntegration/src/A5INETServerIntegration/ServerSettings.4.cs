@@ -1,7 +1,0 @@
-using System.Resources;
-namespace A5INETServerIntegration
-{
-	public partial class ServerSettings
-	{
-	}
-}
