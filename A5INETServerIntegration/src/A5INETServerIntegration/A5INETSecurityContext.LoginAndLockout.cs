@@ -124,7 +124,7 @@ namespace A5INETServerIntegration
                 // 4102 is recorded and nothing is sent to the session.
                 if (string.IsNullOrEmpty(UserName))
                 {
-                    m_CallResult = new CallResult(4102, BelraRioErrorText.LookUpText(4102));
+                    m_CallResult = new CallResult(BelraRioErrorCode.NoUserAndNoneCurrent, BelraRioErrorText.LookUpText(BelraRioErrorCode.NoUserAndNoneCurrent));
                     return false;
                 }
                 return (bool)Session.Invoke("A5WS_LockOutUserSet", UserName);

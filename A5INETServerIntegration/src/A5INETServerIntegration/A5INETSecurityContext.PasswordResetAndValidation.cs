@@ -73,7 +73,7 @@ namespace A5INETServerIntegration
         if (String.IsNullOrEmpty(UserName)) UserName = this.CurrentUser;
         if (String.IsNullOrEmpty(UserName))
         {
-          this.m_CallResult = new CallResult(4102,BelraRioErrorText.LookUpText(4102),0,null,0,null);
+          this.m_CallResult = new CallResult(BelraRioErrorCode.NoUserAndNoneCurrent, BelraRioErrorText.LookUpText(BelraRioErrorCode.NoUserAndNoneCurrent));
           return false;
         }
         // The cast throws if the session returns a non-Boolean, which the catch turns into a

@@ -405,7 +405,7 @@ namespace DrasaFen
                     {
                         // 2099 is the code callers receive when the key is neither cached nor an
                         // existing file.
-                        CallStatus = new CallResult(2099, "Not found");
+                        CallStatus = new CallResult((int)BelraRioErrorCode.NotFound, "Not found");
                     }
                 }
             }

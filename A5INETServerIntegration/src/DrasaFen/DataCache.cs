@@ -460,7 +460,7 @@ namespace DrasaFen
                     }
                     else
                     {
-                        Result = new CallResult(2099, "Not found", 0, null, 0, null);
+                        Result = new CallResult((int)BelraRioErrorCode.NotFound, "Not found");
                     }
                 }
             }
@@ -533,12 +533,12 @@ namespace DrasaFen
                         }
                         else
                         {
-                            Result = new CallResult(2099, "Not found", 0, null, 0, null);
+                            Result = new CallResult((int)BelraRioErrorCode.NotFound, "Not found");
                         }
                     }
                     else
                     {
-                        Result = new CallResult(2099, "Not found", 0, null, 0, null);
+                        Result = new CallResult((int)BelraRioErrorCode.NotFound, "Not found");
                     }
                 }
             }
@@ -570,7 +570,7 @@ namespace DrasaFen
                 }
                 else
                 {
-                    CallResult = new CallResult(2099, "Not found", 0, null, 0, null);
+                    CallResult = new CallResult((int)BelraRioErrorCode.NotFound, "Not found");
                 }
             }
 

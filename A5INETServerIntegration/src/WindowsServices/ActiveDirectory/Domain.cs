@@ -465,7 +465,7 @@ namespace WindowsServices.ActiveDirectory
                 // if we couldn't get anything, fail.
                 if (entry == null || entry.NativeObject == null)
                 {
-                    cr.Code = 2099;
+                    cr.Code = BelraRioErrorCode.NotFound;
                     cr.NativeText = "Unable to locate user store.";
                     return cr;
                 }
