@@ -237,13 +237,13 @@ namespace DrasaFen
             // The separator keeps a different split between script, headers and references from
             // producing the same key. For example, script "ab" with headers "c" differs from
             // script "a" with headers "bc".
-            const string SEPERATOR = "A5|||A5|||A5";
+            const string SEPARATOR = "A5|||A5|||A5";
 
             // create a reference to the generated type within that assembly
             Type type = null;
 
             // get unique type
-            string key = UserScript + SEPERATOR + Headers + SEPERATOR + References;
+            string key = UserScript + SEPARATOR + Headers + SEPARATOR + References;
             // A cache hit skips compilation, so identical inputs give new instances of one
             // compiled type.
             if (m_Types.ContainsKey(key))
