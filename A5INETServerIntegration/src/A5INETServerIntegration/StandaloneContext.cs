@@ -35,23 +35,21 @@ namespace A5INETServerIntegration
 
 			// The session and request context keep this XBasic session; it stays open until
 			// Dispose.
-			XBasicSession xbasicSession = m_XBasicSession = new XBasicSession(SessionHandle, true);
-			{
-				m_Session = new A5INETSessionContext(xbasicSession, 0, @"c:\a5webroot", false, false);
+			m_XBasicSession = new XBasicSession(SessionHandle, true);
+			m_Session = new A5INETSessionContext(m_XBasicSession, 0, @"c:\a5webroot", false, false);
 
-				// The request object is handed to A5Request, which keeps and disposes it.
-				XBasicObject RequestObject = xbasicSession.CreateInstance("WebRequest");
-					// The request is parsed from a fixed GET line, and the script name read back
-					// from it selects the cached request context.
-					RequestObject.Invoke("InitFromString", "GET /index.a5w HTTP/1.1\r\nHost: foo.bar\r\n\r\n");
-					var myScriptMatchSettings = new ServerSettings();
-					var myContextCache = new RequestContextCache(myScriptMatchSettings);
-					RequestContext myContext;
-					// Get fills myContext through its out parameter, keyed by the parsed script
-					// name.
-					myContextCache.Get(out myContext, RequestObject.GetMember("ScriptName") as string);
-					m_Request = new A5Request(RequestObject, myContext, myScriptMatchSettings);
-			}
+			// The request object is handed to A5Request, which keeps and disposes it.
+			XBasicObject RequestObject = m_XBasicSession.CreateInstance("WebRequest");
+			// The request is parsed from a fixed GET line, and the script name read back
+			// from it selects the cached request context.
+			RequestObject.Invoke("InitFromString", "GET /index.a5w HTTP/1.1\r\nHost: foo.bar\r\n\r\n");
+			var myScriptMatchSettings = new ServerSettings();
+			var myContextCache = new RequestContextCache(myScriptMatchSettings);
+			RequestContext myContext;
+			// Get fills myContext through its out parameter, keyed by the parsed script
+			// name.
+			myContextCache.Get(out myContext, RequestObject.GetMember("ScriptName") as string);
+			m_Request = new A5Request(RequestObject, myContext, myScriptMatchSettings);
 
 			m_Response = new A5ResponseWithLegacy();
 			// Security and configuration receive this context, so they are created after the
