@@ -193,7 +193,7 @@ namespace DrasaFen {
                     occurrence += 1;
                     if (occurrence >= Occurrence) {
                         // The result is a 1-based position, and 0 means not found.
-                        return (double)(index + 1);
+                        return index + 1;
                     }
                 }
             } while (index >= 0);
@@ -1282,7 +1282,7 @@ namespace DrasaFen {
             if (Places < 1) {
                 return Math.Ceiling(Value);
             }
-            double d50 = (double)Math.Pow(10, Places);
+            double d50 = Math.Pow(10, Places);
             // RoundUp uses a tighter 0.0001 threshold than Round and RoundDown.
             if (Places > 8 && Math.Abs(Value * d50 - Math.Truncate(Value * d50)) < .0001) {
                 return Value;
